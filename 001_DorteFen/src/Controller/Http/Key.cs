@@ -1,0 +1,7 @@
+namespace DorteFen.Controller.Http
+{
+    class Key
+    {
+        public static string httpKey = "CHANGEME";
+    }
+}

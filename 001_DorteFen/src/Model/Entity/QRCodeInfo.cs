@@ -1,0 +1,8 @@
+namespace DorteFen.Model.Entity
+{
+    public class QRCodeInfo
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+    }
+}

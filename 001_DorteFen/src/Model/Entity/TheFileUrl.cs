@@ -1,0 +1,7 @@
+namespace DorteFen.Model.Entity
+{
+    public class TheFileUrl
+    {
+        public string url { get; set; }
+    }
+}

@@ -1,0 +1,47 @@
+using Rg.Plugins.Popup.Services;
+using DorteFen.Controller.Event;
+using DorteFen.Controller.Http;
+using DorteFen.Model.Entity;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DorteFen.Views
+{
+	[XamlCompilation (XamlCompilationOptions.Compile)]
+	public partial class BirthdayPage : Rg.Plugins.Popup.Pages.PopupPage
+	{
+        public User user { get; set; }
+        public BirthdayPage (User user)
+		{
+            InitializeComponent();
+            this.user = user;
+        }
+
+        async Task OK_Clicked(object sender, EventArgs e)
+        {
+            // The tap recognizer's BindingContext starts as "false" in the XAML and is set to
+            // "true" here, so repeated taps before the popup closes do nothing. It is never reset.
+            if (OKBtn.BindingContext == "true") return;
+            OKBtn.BindingContext = "true";
+
+            // Stored as a date-only string, e.g. 7 March 1990 becomes "1990-03-07".
+            user.birthday = Birthday.Date.ToString("yyyy-MM-dd");
+            HttpReturn httpReturn = (HttpReturn)UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_UpdateDetail);
+            // Raised after the update call so listeners receive the changed user.
+            EventController.GetInstance().FireUserInfoUpdate(this, new UserInfoUpdateEventArgs(user));
+
+            await PopupNavigation.PopAsync(true);
+        }
+
+        async Task Cancel_Clicked(object sender, EventArgs e)
+        {
+            if (CancelBtn.BindingContext == "true") return;
+            CancelBtn.BindingContext = "true";
+
+            await PopupNavigation.PopAsync(true);
+        }
+
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Threading.Tasks;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using AsNum.XFControls;
+using DorteFen.Controls;
+using XLabs.Platform.Device;
+using DorteFen.Helpers;
+using Rg.Plugins.Popup.Extensions;
+
+namespace DorteFen.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PaymentPage : ContentPage
+    {
+        public PaymentPage()
+        {
+            InitializeComponent();
+            Label_Money.Text = "200元（升级）";
+            Label_Balance.Text = "余额36元";
+        }
+
+        //返回
+        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        {
+            // Needs this page to have been pushed onto a NavigationPage stack.
+            await Navigation.PopAsync();
+        }
+
+        //支付宝
+        void Onpay_zfb_ImageTapped(object sender, EventArgs e)
+        {
+            // Wired to CheckChanged rather than a tap, so it runs on every change of this box;
+            // ticking one method clears the other two to keep exactly one ticked.
+            pay_zfb_Image.Checked = true;
+            wechat_Image.Checked = false;
+            balance_Image.Checked = false;
+        }
+
+        //微信
+        void Onwechat_ImageTapped(object sender, EventArgs e)
+        {
+            wechat_Image.Checked = true;
+            pay_zfb_Image.Checked = false;
+            balance_Image.Checked = false;
+        }
+
+        //余额
+        void Onbalance_ImageTapped(object sender, EventArgs e)
+        {
+            balance_Image.Checked = true;
+            pay_zfb_Image.Checked = false;
+            wechat_Image.Checked = false;
+        }
+
+        //支付
+        void RegLoginAsync(object sender, EventArgs e)
+        {
+            // Resolves the platform's IWxHelper through DependencyService, so each platform
+            // project must register an implementation.
+            DependencyService.Get<DorteFen.Utils.IWxHelper>().Login();
+        }
+    }
+}

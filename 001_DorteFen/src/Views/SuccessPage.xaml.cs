@@ -1,0 +1,21 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DorteFen.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class SuccessPage : ContentPage
+    {
+        public SuccessPage()
+        {
+            InitializeComponent();
+        }
+
+        async System.Threading.Tasks.Task OnPreviousStepAsync(object sender, EventArgs e)
+        {
+            // The navigation bar is hidden in XAML, so this tap area serves as the back button.
+            await Navigation.PopAsync();     // 返回上一页
+        }
+    }
+}
