@@ -2,9 +2,7 @@ using Xamarin.Forms;
 using SQLite.Net;
 using SQLite.Net.Attributes;
 using XLabs.Ioc;
-using XLabs.Platform.Services.IO;
 using XLabs.Forms.Controls;
-using XLabs.Forms.Mvvm;
 
 namespace DorteFen.Views
 {

@@ -48,9 +48,9 @@ namespace DorteFen.Controller.Http
 
                 switch (method)
                 {
-                    case MethodType.Login_MethodType.Login_App_Verify_Token:
+                    case MethodType.Login_MethodType.Login_App_Get_WebCode_Token:
                         {
-                            param.Add("method", ((int)MethodType.Login_MethodType.Login_App_Verify_Token).ToString());
+                            param.Add("method", ((int)MethodType.Login_MethodType.Login_App_Get_WebCode_Token).ToString());
 
                             string sParam = JsonConvert.SerializeObject(param);
 

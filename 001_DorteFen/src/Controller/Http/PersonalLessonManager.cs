@@ -184,7 +184,7 @@ namespace DorteFen.Controller.Http
                 httpClient.DefaultRequestHeaders.Add("token", RemoteUrl.Token);
 
                 // param
-                param.Add("method", "3");
+                param.Add("method", "4");
                 param.Add("coach_id", coach_id);
                 param.Add("user_id", user_id);
                 param.Add("gym_id", gym_id);
@@ -243,7 +243,7 @@ namespace DorteFen.Controller.Http
                 httpClient.DefaultRequestHeaders.Add("token", RemoteUrl.Token);
 
                 // param
-                param.Add("method", "3");
+                param.Add("method", "5");
                 param.Add("appoint_id", appoint_id);
                 param.Add("book_sec_bits", book_sec_bits);
 

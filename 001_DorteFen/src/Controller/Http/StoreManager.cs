@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using DorteFen.Model.Entity;
-using DorteFen.Controller.Http.MethodType;
+using static DorteFen.Controller.Http.MethodType;
 using DorteFen.Controller.Http.Base;
 
 namespace DorteFen.Controller.Http

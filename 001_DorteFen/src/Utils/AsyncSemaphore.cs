@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace DorteFen.Utils
+{
+    /// <summary>
+    /// Semaphore whose waiters await; Release hands the count to the oldest waiter.
+    /// </summary>
+    public class AsyncSemaphore
+    {
+        private readonly Queue<TaskCompletionSource<bool>> m_waiters = new Queue<TaskCompletionSource<bool>>();
+        private int m_currentCount;
+
+        public AsyncSemaphore(int initialCount)
+        {
+            m_currentCount = initialCount;
+        }
+
+        public Task WaitAsync()
+        {
+            lock (m_waiters)
+            {
+                if (m_currentCount > 0)
+                {
+                    m_currentCount--;
+                    return Task.CompletedTask;
+                }
+                var waiter = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                m_waiters.Enqueue(waiter);
+                return waiter.Task;
+            }
+        }
+
+        public void Release()
+        {
+            TaskCompletionSource<bool> toRelease = null;
+            lock (m_waiters)
+            {
+                if (m_waiters.Count > 0)
+                {
+                    toRelease = m_waiters.Dequeue();
+                }
+                else
+                {
+                    m_currentCount++;
+                }
+            }
+            toRelease?.SetResult(true);
+        }
+    }
+}
