@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DorteFen.Priview;
 using DorteFen.Model.Entity;
 using Newtonsoft.Json;
 using DorteFen.Controller.Http;

@@ -1,12 +1,8 @@
-using DorteFen.Models;
-using DorteFen.Navigation;
-using DorteFen.Services.WebApi;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DorteFen.Interface;
 
 namespace DorteFen.Views
 {
@@ -24,7 +20,7 @@ namespace DorteFen.Views
         /// <summary>
         /// Wired to the header's back control in XAML. It pops this page off the navigation stack.
         /// </summary>
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }

@@ -1,8 +1,5 @@
 using Rg.Plugins.Popup.Extensions;
-using DorteFen.CustomViews;
 using DorteFen.Model.Entity;
-using DorteFen.Model.Network;
-using DorteFen.OperationManager;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -29,7 +26,7 @@ namespace DorteFen.Views
             PhoneNum.Text = sPhoneNum.Substring(0, 3) + "xxxx" + sPhoneNum.Substring(sPhoneNum.Length - 4);
         }
 
-        private async Task OnSetPhoneNumAsync(object sender, EventArgs e)
+        private async void OnSetPhoneNumAsync(object sender, EventArgs e)
         {
             if (this.bAllowClick)
             {
@@ -42,7 +39,7 @@ namespace DorteFen.Views
         }
 
         //返回
-        private async Task OnPreviousStepAsync(object sender, EventArgs e)
+        private async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }

@@ -15,7 +15,7 @@ namespace DorteFen.Views
             Browser.Source = "https://www.pgyer.com/UlJe";
         }
 
-        private async System.Threading.Tasks.Task OnPreviousStepAsync(object sender, System.EventArgs e)
+        private async void OnPreviousStepAsync(object sender, System.EventArgs e)
         {
             await Navigation.PopAsync();
         }

@@ -39,7 +39,7 @@ namespace DorteFen.Views
             EventController.GetInstance().OnWxResp += OnWxResp;
         }
 
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync(true);
         }
@@ -259,7 +259,7 @@ namespace DorteFen.Views
             }
         }
 
-        async Task RegLoginAsync(object sender, EventArgs e)
+        async void RegLoginAsync(object sender, EventArgs e)
         {
             try
             {

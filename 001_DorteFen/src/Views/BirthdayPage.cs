@@ -19,7 +19,7 @@ namespace DorteFen.Views
             this.user = user;
         }
 
-        async Task OK_Clicked(object sender, EventArgs e)
+        async void OK_Clicked(object sender, EventArgs e)
         {
             // The tap recognizer's BindingContext starts as "false" in the XAML and is set to
             // "true" here, so repeated taps before the popup closes do nothing. It is never reset.
@@ -35,7 +35,7 @@ namespace DorteFen.Views
             await PopupNavigation.PopAsync(true);
         }
 
-        async Task Cancel_Clicked(object sender, EventArgs e)
+        async void Cancel_Clicked(object sender, EventArgs e)
         {
             if (CancelBtn.BindingContext == "true") return;
             CancelBtn.BindingContext = "true";

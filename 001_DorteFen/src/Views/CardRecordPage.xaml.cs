@@ -1,5 +1,4 @@
 using DorteFen.Model.Entity;
-using DorteFen.Resource;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DorteFen.Controller.Http;
@@ -71,7 +70,7 @@ namespace DorteFen.Views
 
 
 
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }

@@ -16,7 +16,7 @@ namespace DorteFen.Views {
             this.City.Text = user.city;
         }
             
-        async System.Threading.Tasks.Task OK_Clicked (object sender, System.EventArgs e) {
+        async void OK_Clicked (object sender, System.EventArgs e) {
             // The tap recognizer's BindingContext serves as a one-shot flag, so repeated taps
             // can't send the update or pop twice. The reference comparison matches because
             // identical string literals are interned.
@@ -35,7 +35,7 @@ namespace DorteFen.Views {
             await Rg.Plugins.Popup.Services.PopupNavigation.PopAsync(true);
         }
 
-        async System.Threading.Tasks.Task Cancel_Clicked (object sender, System.EventArgs e) {
+        async void Cancel_Clicked (object sender, System.EventArgs e) {
             if (this.CancelBtn.BindingContext == (object)"true"){
                 return;
             }

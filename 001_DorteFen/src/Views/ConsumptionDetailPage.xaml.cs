@@ -4,11 +4,7 @@ using DorteFen.Model.Entity;
 using DorteFen.Controller.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using DorteFen.Views.CommonPage;
-using DorteFen.Views.CrossPage;
-using DorteFen.Views.Tools;
 using Xamarin.Forms.Xaml;
-using DorteFen.Views.Listview_Item_Model;
 
 namespace DorteFen.Views
 {
@@ -56,7 +52,7 @@ namespace DorteFen.Views
                 LogManager.UploadLog(user, LogLevel.Log_Level.ERROR, a);
             }
         }
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }
@@ -70,7 +66,7 @@ namespace DorteFen.Views
             }
         }
 
-        async Task MenuItemsListView_ItemTapped(object sender, ItemTappedEventArgs e)
+        async void MenuItemsListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             if (e.Item is SpendDetailItem)
             {

@@ -13,7 +13,7 @@ namespace DorteFen.Views
 			InitializeComponent ();
 		}
 
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             // The navigation bar is hidden, so this pop is the page's only back control.
             await Navigation.PopAsync();

@@ -24,7 +24,7 @@ namespace DorteFen.Views
             Browser.Source = "http://www.fitness-club.example/portal/html/shoufeiguize.html";
 		}
 
-        private async Task OnPreviousStepAsync(object sender, EventArgs e)
+        private async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             // The navigation bar is hidden in the XAML, so this tap target is the page's own back
             // control.
@@ -121,7 +121,7 @@ namespace DorteFen.Views
             lbRelevantRules.TextColor = Color.White;
         }
 
-        private async Task OnQFeedbackAsync(object sender, EventArgs e)
+        private async void OnQFeedbackAsync(object sender, EventArgs e)
         {
             // BindingContext doubles as a "navigation in progress" flag. It is null until the
             // first tap, so it is normalised to false before the cast below.
@@ -156,7 +156,7 @@ namespace DorteFen.Views
             PFeedbackImg.BindingContext = true;
             this.Navigation.PushAsync(new PFeedbackPage(user));
         }
-        private async Task OnOServiceAsync(object sender, EventArgs e)
+        private async void OnOServiceAsync(object sender, EventArgs e)
         {
             // The support popup is shown over this page through the Rg.Plugins.Popup navigation
             // extension, not pushed on the navigation stack.

@@ -1,27 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
-using DorteFen.Extension;
-using DorteFen.Message;
-using DorteFen.Models;
-using DorteFen.Models.DB;
-using DorteFen.Tools;
-using System.Net.Http;
 using AsNum.XFControls;
-using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace DorteFen.Views
 {
-    /// <summary>
-    /// Each entry is one slide, and the Flip template binds its image to the "Url" key.
-    /// </summary>
-    public class FlipDataSource : List<Dictionary<string, string>>
-    {
-    }
-
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GymDetailPage : ContentPage
     {
         private Label Name;
@@ -50,60 +34,6 @@ namespace DorteFen.Views
         private Editor Suggest;
         private TapGestureRecognizer Suggestion;
 
-        /// <summary>
-        /// Read by the purchase and feedback handlers for its id and by the equipment fetch for its
-        /// photo list.
-        /// </summary>
-        private readonly Gym_Table gym;
-        private readonly FlipDataSource flipDatas = new FlipDataSource();
-        /// <summary>
-        /// session用户
-        /// </summary>
-        private readonly SessionUser sessionUser;
-
-        private class GymData
-        {
-            /// <summary>
-            /// 器材
-            /// </summary>
-            public string equipment { get; set; }
-            /// <summary>
-            /// 详细配置
-            /// </summary>
-            public string equipment_config { get; set; }
-            /// <summary>
-            /// 课程表
-            /// </summary>
-            public string gymclass { get; set; }
-        }
-
-        public GymDetailPage(Gym_Table gym)
-        {
-            NavigationPage.SetHasNavigationBar(this, false);
-            InitializeComponent();
-
-            this.gym = gym;
-            Name.Text = gym.name;
-            Address.Text = gym.address;
-            OpenHours.Text = gym.openhours;
-            Telephone.Text = gym.telephone;
-
-            // Gym photos become slides first, and the server slides are added after them.
-            if (null != gym.equipments)
-                foreach (var item in gym.equipments)
-                {
-                    Dictionary<string, string> data = new Dictionary<string, string>
-                    {
-                        {"Url", item}
-                    };
-                    flipDatas.Add(data);
-                }
-
-            // The session user is read once here, so a login or logout while the page is open is
-            // not seen by the feedback post.
-            sessionUser = App.SessionUser;
-        }
-
         private void InitializeComponent()
         {
             NavigationPage.SetHasNavigationBar(this, false);
@@ -113,7 +43,7 @@ namespace DorteFen.Views
             #region 标题栏
 
             var headerBackGesture = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
-            headerBackGesture.Tapped += OnPreviousStepAsync;
+            headerBackGesture.Tapped += OnChangePageTapped;
             var backButton = new StackLayout
             {
                 Padding = new Thickness(12, 13, 12, 13),
@@ -142,12 +72,7 @@ namespace DorteFen.Views
             flip.SetValue(Flip.AutoPlayProperty, true);
             flip.SetValue(Flip.IntervalProperty, 3000);
             flip.SetBinding(Flip.ItemsSourceProperty, "FlipSource");
-            flip.SetValue(Flip.ItemTemplateProperty, new DataTemplate(() =>
-            {
-                var image = new Image();
-                image.SetBinding(Image.SourceProperty, "[Url]");
-                return image;
-            }));
+            flip.SetValue(Flip.ItemTemplateProperty, CreateFlipItemTemplate());
             var flipGrid = new Grid { Margin = new Thickness(0), Padding = new Thickness(0), HeightRequest = 150 };
             flipGrid.Children.Add(flip);
 
@@ -156,7 +81,7 @@ namespace DorteFen.Views
             #region 场馆信息
 
             var addressGesture = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
-            addressGesture.Tapped += OnPreviousStepAsync;
+            addressGesture.Tapped += OnChangePageTapped;
             Address = new Label { FontSize = 16, Text = "示例市示例区示例路1号", TextColor = Color.FromHex("#323232"), HorizontalOptions = LayoutOptions.StartAndExpand };
             OpenHours = new Label { FontSize = 16, Text = "8:30-23:00", TextColor = Color.FromHex("#3D3D3D"), HorizontalOptions = LayoutOptions.Start };
             Telephone = new Label { FontSize = 16, Text = "000-00000000", TextColor = Color.FromHex("#3D3D3D"), HorizontalOptions = LayoutOptions.Start };
@@ -313,7 +238,7 @@ namespace DorteFen.Views
             #region 支付方式
 
             var noticeGesture = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
-            noticeGesture.Tapped += OnNoticeAsync;
+            noticeGesture.Tapped += OnPurchaseTapped;
             NoticeTap = new StackLayout
             {
                 Padding = new Thickness(5),
@@ -328,7 +253,7 @@ namespace DorteFen.Views
             };
 
             var purchaseGesture = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
-            purchaseGesture.Tapped += OnPurchaseAsync;
+            purchaseGesture.Tapped += OnPurchaseBtnTapped;
             PurchaseBtn = new Border
             {
                 BackgroundColor = Color.FromHex("#F74443"),
@@ -607,318 +532,6 @@ namespace DorteFen.Views
             Grid.SetRow(label, 0);
             Grid.SetColumn(label, column);
             return label;
-        }
-
-        /// <summary>
-        /// 购卡协议
-        /// </summary>
-        public async void OnNoticeAsync(object sender, EventArgs e)
-        {
-            try
-            {
-            }
-            catch (Exception ex)
-            {
-                MyLogger.Error(MethodBase.GetCurrentMethod().DeclaringType, LogErrorLevel.Error, ex.Message);
-                await DisplayAlert("系统提示", SystemMessage.Toast_SystemError, "确定");
-            }
-            finally
-            {
-                // Runs after the empty try as well, so tapping the notice always closes this modal
-                // page.
-                await Navigation.PopModalAsync();
-            }
-        }
-
-        /// <summary>
-        /// Set to false after the first server fetch.
-        /// </summary>
-        private bool alsoShowAgreement = true;
-
-        /// <summary>
-        /// 购买
-        /// </summary>
-        public async void OnPurchaseAsync(object sender, EventArgs e)
-        {
-            try
-            {
-                #region 检查支付方式
-
-                // Only WeChat opens the pay popup; Alipay, or no card chosen, shows the same
-                // wrong-method alert. With a card checked but no payment box checked, nothing
-                // happens.
-                if (month_Image.Checked)
-                {
-                    if (pay_zfb_Image.Checked)
-                        await DisplayAlert("系统提示", "请选择正确支付方式", "确定");
-                    else if (wechat_Image.Checked)
-                    {
-                        // The card kind goes to the popup as the literal text "月卡" or "年卡", with
-                        // the local uid and the gym id.
-                        await MyRgPopup.PushAsync(new PopupPagePayPassword_Wechat(sessionUser, App.Database.GetUid(), gym.id, "月卡"));
-                    }
-                }
-                else if (year_Image.Checked)
-                {
-                    if (pay_zfb_Image.Checked)
-                        await DisplayAlert("系统提示", "请选择正确支付方式", "确定");
-                    else if (wechat_Image.Checked)
-                    {
-                        await MyRgPopup.PushAsync(new PopupPagePayPassword_Wechat(sessionUser, App.Database.GetUid(), gym.id, "年卡"));
-                    }
-                }
-                else
-                    await DisplayAlert("系统提示", "请选择正确支付方式", "确定");
-
-                #endregion
-            }
-            catch (Exception ex)
-            {
-                MyLogger.Error(MethodBase.GetCurrentMethod().DeclaringType, LogErrorLevel.Error, ex.Message);
-                await DisplayAlert("系统提示", SystemMessage.Toast_SystemError, "确定");
-            }
-        }
-
-        /// <summary>
-        /// 返回
-        /// </summary>
-        public async void OnPreviousStepAsync(object sender, EventArgs e)
-        {
-            try
-            {
-                await Navigation.PopModalAsync();
-            }
-            catch (Exception ex)
-            {
-                MyLogger.Error(MethodBase.GetCurrentMethod().DeclaringType, LogErrorLevel.Error, ex.Message);
-                await DisplayAlert("系统提示", SystemMessage.Toast_SystemError, "确定");
-            }
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            try
-            {
-                // The flag keeps the server fetch to the first appearance; later OnAppearing
-                // calls, such as after the pay popup closes, skip it.
-                if (alsoShowAgreement)
-                {
-                    // The call is not awaited, so this catch only sees exceptions thrown before
-                    // its first await; later failures are handled inside the method.
-                    GetEquipmentGendsAsync();
-
-                    alsoShowAgreement = false;
-                }
-            }
-            catch (Exception ex)
-            {
-                MyLogger.Error(MethodBase.GetCurrentMethod().DeclaringType, LogErrorLevel.Error, ex.Message);
-                DisplayAlert("系统提示", SystemMessage.Toast_SystemError, "确定");
-            }
-        }
-
-        public async void OnMonth_ImageTapped(object sender, EventArgs e)
-        {
-            try
-            {
-                // Checked is read after the box has already toggled. When it reads true, the month
-                // box is unchecked again and the payment panel hidden; when false, the year box is
-                // cleared and the panel shown.
-                bool value = ((AsNum.XFControls.CheckBox)sender).Checked;
-                if (value)
-                {
-                    month_Image.Checked = false;
-                    PurchasePay.IsVisible = false;
-                }
-                else
-                {
-                    year_Image.Checked = false;
-                    PurchasePay.IsVisible = true;
-                }
-            }
-            catch (Exception ex)
-            {
-                MyLogger.Error(MethodBase.GetCurrentMethod().DeclaringType, LogErrorLevel.Error, ex.Message);
-                await DisplayAlert("系统提示", SystemMessage.Toast_SystemError, "确定");
-            }
-        }
-
-        public async void OnYear_ImageTapped(object sender, EventArgs e)
-        {
-            try
-            {
-                // Same handling as the month box, with the roles of the two boxes swapped.
-                bool value = ((AsNum.XFControls.CheckBox)sender).Checked;
-                if (value)
-                {
-                    year_Image.Checked = false;
-                    PurchasePay.IsVisible = false;
-                }
-                else
-                {
-                    month_Image.Checked = false;
-                    PurchasePay.IsVisible = true;
-                }
-            }
-            catch (Exception ex)
-            {
-                MyLogger.Error(MethodBase.GetCurrentMethod().DeclaringType, LogErrorLevel.Error, ex.Message);
-                await DisplayAlert("系统提示", SystemMessage.Toast_SystemError, "确定");
-            }
-        }
-
-        public async void Onpay_zfb_ImageTapped(object sender, EventArgs e)
-        {
-            try
-            {
-                // The two payment boxes are kept as opposites: checking one clears the other and
-                // unchecking one checks the other, so after the first tap exactly one stays
-                // checked.
-                bool value = ((AsNum.XFControls.CheckBox)sender).Checked;
-                if (value)
-                {
-                    wechat_Image.Checked = false;
-                }
-                else
-                {
-                    wechat_Image.Checked = true;
-                }
-            }
-            catch (Exception ex)
-            {
-                MyLogger.Error(MethodBase.GetCurrentMethod().DeclaringType, LogErrorLevel.Error, ex.Message);
-                await DisplayAlert("系统提示", SystemMessage.Toast_SystemError, "确定");
-            }
-        }
-
-        public async void Onwechat_ImageTapped(object sender, EventArgs e)
-        {
-            try
-            {
-                bool value = ((AsNum.XFControls.CheckBox)sender).Checked;
-                if (value)
-                {
-                    pay_zfb_Image.Checked = false;
-                }
-                else
-                {
-                    pay_zfb_Image.Checked = true;
-                }
-            }
-            catch (Exception ex)
-            {
-                MyLogger.Error(MethodBase.GetCurrentMethod().DeclaringType, LogErrorLevel.Error, ex.Message);
-                await DisplayAlert("系统提示", SystemMessage.Toast_SystemError, "确定");
-            }
-        }
-
-        /// <summary>
-        /// 获取并显示器械
-        /// </summary>
-        private async void GetEquipmentGendsAsync()
-        {
-            try
-            {
-                //更新器械数据
-                flipDatas.Add(new Dictionary<string, string>() { { "Url", "dortefen_gym_gym_124.png" } });
-                flipDatas.Add(new Dictionary<string, string>() { { "Url", "dortefen_gym_gym_125.png" } });
-                flipDatas.Add(new Dictionary<string, string>() { { "Url", "dortefen_gym_gym_122.png" } });
-
-                // The equipment request posts an empty body; the three fixed slides are added
-                // before it, so they stay even when the request fails and the method returns
-                // early.
-                var response = await MyHttpClient.Instance.PostAsync("/gym/equipment_gend", new StringContent(""));
-                var result = await response.Content.ReadAsStringAsync();
-                if (!response.IsSuccessStatusCode)
-                {
-                    string strInfo = string.IsNullOrEmpty(result) ? BackMessage.ServerError : result;
-                    await DisplayAlert("系统提示", strInfo, "确定");
-                    return;
-                }
-                // The default background slide is added only after a successful response and only
-                // when the gym has no photos of its own.
-                if (null == gym.equipments || gym.equipments.Count == 0)
-                    flipDatas.Add(new Dictionary<string, string>() { { "Url", "default_bg.png" } });
-
-                // gymclass fills the Sunday label and the other six labels get the day of the
-                // month for today plus one to six days, so a date like the 3rd shows as "03号".
-                // Every pass of the loop writes the same values, so it runs six times with one
-                // result.
-                var gymData = JsonConvert.DeserializeObject<GymData>(result);
-
-                //课程表
-                for (var i = 1; i < 7; i++)
-                {
-                    // FindByName works here because InitializeComponent registered each label in
-                    // the page's name scope under the same key.
-                    var text = this.FindByName<Label>("lbToday");
-                    text.Text = gymData.gymclass;
-
-                    text = this.FindByName<Label>("lbOneday");
-                    text.Text = DateTime.Now.AddDays(+1).ToString("dd号");
-                    text = this.FindByName<Label>("lbTwoday");
-                    text.Text = DateTime.Now.AddDays(+2).ToString("dd号");
-                    text = this.FindByName<Label>("lbThreeday");
-                    text.Text = DateTime.Now.AddDays(+3).ToString("dd号");
-                    text = this.FindByName<Label>("lbFourday");
-                    text.Text = DateTime.Now.AddDays(+4).ToString("dd号");
-                    text = this.FindByName<Label>("lbFiveToday");
-                    text.Text = DateTime.Now.AddDays(+5).ToString("dd号");
-                    text = this.FindByName<Label>("lbSixToday");
-                    text.Text = DateTime.Now.AddDays(+6).ToString("dd号");
-                }
-            }
-            catch (Exception ex)
-            {
-                MyLogger.Error(MethodBase.GetCurrentMethod().DeclaringType, LogErrorLevel.Error, ex.Message);
-                await DisplayAlert("系统提示", SystemMessage.Toast_SystemError, "确定");
-            }
-        }
-
-        /// <summary>
-        /// 意见反馈提交
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        public async void OnSuggestion(object sender, EventArgs e)
-        {
-            try
-            {
-                var values = new List<KeyValuePair<string, string>>
-                {
-                    new KeyValuePair<string, string>("gym_id", gym.id.ToString()),
-                    new KeyValuePair<string, string>("content", Suggest.Text)
-                };
-
-                // The token is sent only when a session user existed when the page was built;
-                // otherwise the opinion goes without it.
-                if (null != sessionUser)
-                    values.Add(new KeyValuePair<string, string>(SessionUser.Token_, sessionUser.Token));
-
-                FormUrlEncodedContent formContent = new FormUrlEncodedContent(values);
-
-                var response = await MyHttpClient.Instance.PostAsync("/content/opinion", formContent);
-                var result = await response.Content.ReadAsStringAsync();
-                if (!response.IsSuccessStatusCode)
-                {
-                    string strInfo = string.IsNullOrEmpty(result) ? BackMessage.ServerError : result;
-                    await DisplayAlert("系统提示", strInfo, "确定");
-                    return;
-                }
-
-                var nextBackMsg = JsonConvert.DeserializeObject<BackMsg>(result);
-                await DisplayAlert("系统提示", nextBackMsg.message, "确定");
-                // The editor is cleared only after a successful reply, so on a failed post the
-                // user's text is kept.
-                Suggest.Text = string.Empty;
-
-            }
-            catch (Exception ex)
-            {
-                MyLogger.Error(MethodBase.GetCurrentMethod().DeclaringType, LogErrorLevel.Error, ex.Message);
-                await DisplayAlert("系统提示", SystemMessage.Toast_SystemError, "确定");
-            }
         }
     }
 }

@@ -1,7 +1,6 @@
 using AsNum.XFControls;
 using AsNum.XFControls.Services;
 using DorteFen.Controller.Http;
-using DorteFen.Dao;
 using DorteFen.Model.Entity;
 using DorteFen.Utils;
 using System;
@@ -13,7 +12,7 @@ namespace DorteFen.Views
 {
     public partial class GymDetailPage : ContentPage
     {
-        async void OnPurchaseTapped()
+        async void OnPurchaseTapped(object sender, EventArgs e)
         {
             if (bAllowClick)
             {
@@ -23,12 +22,12 @@ namespace DorteFen.Views
                 await Navigation.PushAsync(new PurchaseNoticePage());
             }
         }
-        async void OnChangePageTapped()
+        async void OnChangePageTapped(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }
 
-        async void OnPurchaseBtnTapped()
+        async void OnPurchaseBtnTapped(object sender, EventArgs e)
         {
             PayOrder order = new PayOrder();
             order.user_id = user.id;

@@ -10,7 +10,6 @@ using DorteFen.Model.Entity;
 using DorteFen.Controller.Http;
 using AsNum.XFControls;
 using AsNum.XFControls.Services;
-using DorteFen.Views.Common;
 using DorteFen.Controller.Event;
 using Rg.Plugins.Popup.Services;
 

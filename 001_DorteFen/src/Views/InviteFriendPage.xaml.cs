@@ -27,7 +27,7 @@ namespace DorteFen.Views
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }

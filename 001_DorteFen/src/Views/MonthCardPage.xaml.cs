@@ -121,7 +121,7 @@ namespace DorteFen.Views
         /// This pops the page pushed for this screen. The page hides the navigation bar, so this
         /// tap is the only back control it provides.
         /// </summary>
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }

@@ -1,5 +1,4 @@
 using DorteFen.Controller.Http;
-using DorteFen.Model.Cache;
 using DorteFen.Model.Entity;
 using System;
 using System.Collections.Generic;
@@ -264,7 +263,7 @@ namespace DorteFen.Views
         /// Wired to the header's back arrow in XAML. Popping requires this page to sit on a
         /// NavigationPage stack; the XAML only hides that page's bar.
         /// </summary>
-        private async Task OnPreviousStepAsync(object sender, EventArgs e)
+        private async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }

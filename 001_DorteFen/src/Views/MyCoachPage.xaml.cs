@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 using DorteFen.Model.Entity;
 using DorteFen.Controller;
 using DorteFen.Model;
-using DorteFen.Controller.Tools;
 
 namespace DorteFen.Views
 {
@@ -34,6 +33,7 @@ namespace DorteFen.Views
         {
             InitializeComponent();
             this.user = user;
+			m_strUser_Id = user.id;
 			m_strGym_Id = gym_id;
 			m_bCancel_Ok = cancel_ok;
 			// The button text is chosen once per page and shared by every card. The hint label
@@ -206,7 +206,7 @@ namespace DorteFen.Views
             }
         }
 
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             // This pops this page off the navigation stack, returning to whichever page pushed it.
             await Navigation.PopAsync();

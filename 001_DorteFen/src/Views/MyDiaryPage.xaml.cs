@@ -2,10 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DorteFen.ViewModels;
-using DorteFen.Views.Custom;
-using DorteFen.Services;
-using DorteFen.DataAccess;
 
 namespace DorteFen.Views
 {
@@ -24,7 +20,7 @@ namespace DorteFen.Views
         /// Bound to the header's back-arrow tap, which stands in for the hidden navigation bar;
         /// pops back to the previous page.
         /// </summary>
-        private async Task OnPreviousStepAsync(object sender, EventArgs e)
+        private async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }

@@ -17,7 +17,7 @@ namespace DorteFen.Views
         /// <summary>
         /// Bound to the back-arrow tap in the XAML header; returns to the previous page.
         /// </summary>
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }

@@ -99,7 +99,7 @@ namespace DorteFen.Views
             InitializeMyInfo();
         }
 
-        private async Task OnPreviousStepAsync(object sender, EventArgs e)
+        private async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             // The update is raised on both exit paths, the back icon and the hardware back button,
             // so other screens see the edits.
@@ -107,7 +107,7 @@ namespace DorteFen.Views
             await Navigation.PopAsync();
         }
 
-        private async Task OnSetHeadImgAsync(object sender, EventArgs e)
+        private async void OnSetHeadImgAsync(object sender, EventArgs e)
         {
             // Before the first OnAppearing the flag may be null, so null is treated as "not busy".
             if (SetHeadImgTapped.BindingContext == null)
@@ -137,7 +137,7 @@ namespace DorteFen.Views
 
         }
 
-        private async Task OnSetNickNameAsync(object sender, EventArgs e)
+        private async void OnSetNickNameAsync(object sender, EventArgs e)
         {
             await Navigation.PushPopupAsync(new NickNamePage(user));
         }
@@ -157,10 +157,10 @@ namespace DorteFen.Views
             // The birthday is saved to the server on every date selection, not when leaving the
             // page.
             user.birthday = birthday.Date.ToString("yyyy-MM-dd");
-            HttpReturn http_ret = UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_UpdateDetail);
+            HttpReturn http_ret = (HttpReturn)UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_UpdateDetail);
         }
 
-        private async Task OnSetCityAsync(object sender, EventArgs e)
+        private async void OnSetCityAsync(object sender, EventArgs e)
         {
             await Navigation.PushPopupAsync(new CityPage(user));
         }

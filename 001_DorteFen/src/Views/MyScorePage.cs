@@ -91,11 +91,11 @@ namespace DorteFen.Views
 			}
 		}
 
-		async Task OnPreviousStepAsync(object sender, EventArgs e)
+		async void OnPreviousStepAsync(object sender, EventArgs e)
 		{
 			await Navigation.PopAsync();
 		}
-		async Task OnScoreRuleAsync(object sender, EventArgs e)
+		async void OnScoreRuleAsync(object sender, EventArgs e)
 		{
 			// BindingContext doubles as a busy flag so a second tap cannot push another rules page
 			// while the first push is in progress; null on first use counts as not busy.

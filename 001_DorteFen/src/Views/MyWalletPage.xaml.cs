@@ -94,12 +94,12 @@ namespace DorteFen.Views
 			}
 		}
 
-		async Task OnPreviousStepAsync(object sender, EventArgs e)
+		async void OnPreviousStepAsync(object sender, EventArgs e)
 		{
             await Navigation.PopAsync();
 		}
 
-        async Task OnMonthCardAsync(object sender, EventArgs e)
+        async void OnMonthCardAsync(object sender, EventArgs e)
 		{
 			// With no cards at all, tapping does nothing.
 			if(monthCardList.Count > 0 || yearCardList.Count > 0)
@@ -119,7 +119,7 @@ namespace DorteFen.Views
 		}
 
 
-		async Task OnBalanceAsync(object sender, EventArgs e)
+		async void OnBalanceAsync(object sender, EventArgs e)
 		{
             if (BalanceTapped.BindingContext == null)
             {
@@ -131,7 +131,7 @@ namespace DorteFen.Views
 			await Navigation.PushAsync(new BalancePage(user));
 		}
 
-        async Task OnConsumeDetailAsync(object sender, EventArgs e)
+        async void OnConsumeDetailAsync(object sender, EventArgs e)
 		{
             // Throws if spendDetailList was set to null above.
             if (spendDetailList.Count > 0)

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DorteFen.Model.Entity;
 using DorteFen.Controller.Http;
-using DorteFen.Controller.Http.MethodType;
+using static DorteFen.Controller.Http.MethodType;
 using DorteFen.Controller.Event;
 
 namespace DorteFen.Views
@@ -22,7 +22,7 @@ namespace DorteFen.Views
             NickName.Text = this.user.nick_name;
         }
 
-        private async Task OK_Clicked(object sender, EventArgs e)
+        private async void OK_Clicked(object sender, EventArgs e)
         {
             // The entered text is written into the shared User object before saving, so it changes
             // even if the server call fails.
@@ -34,7 +34,7 @@ namespace DorteFen.Views
             await PopupNavigation.PopAsync(true);
         }
 
-        private async Task Cancel_Clicked(object sender, EventArgs e)
+        private async void Cancel_Clicked(object sender, EventArgs e)
         {
             await PopupNavigation.PopAsync(true);
         }

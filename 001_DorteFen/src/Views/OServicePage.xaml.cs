@@ -21,7 +21,7 @@ namespace DorteFen.Views
             bAllowClick = true;
         }
 
-        async Task OK_Clicked(object sender, EventArgs e)
+        async void OK_Clicked(object sender, EventArgs e)
         {
             try
             {
@@ -43,7 +43,7 @@ namespace DorteFen.Views
             }
         }
 
-        async Task Cancel_Clicked(object sender, EventArgs e)
+        async void Cancel_Clicked(object sender, EventArgs e)
         {
             try
             {

@@ -1,7 +1,4 @@
-using DorteFen.Model.Common;
 using DorteFen.Model.Entity;
-using DorteFen.ViewModel;
-using DorteFen.Views.Member;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -22,11 +19,11 @@ namespace DorteFen.Views
         }
 
 
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await this.Navigation.PopAsync();
         }
-        async Task OnBalanceAsync(object sender, EventArgs e)
+        async void OnBalanceAsync(object sender, EventArgs e)
         {
 			// Passes on the member this page was built with, so the balance page tops up that same
 			// account.

@@ -50,12 +50,12 @@ namespace DorteFen.Views
 
         }
 
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }
 
-        async Task OnSubmitProblem(object sender, EventArgs e)
+        async void OnSubmitProblem(object sender, EventArgs e)
         {
             try
             {
@@ -108,7 +108,7 @@ namespace DorteFen.Views
             }
         }
 
-        async Task OnAddPicture(object sender, EventArgs e)
+        async void OnAddPicture(object sender, EventArgs e)
         {
             try
             {

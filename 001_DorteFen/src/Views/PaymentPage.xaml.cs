@@ -5,9 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using AsNum.XFControls;
-using DorteFen.Controls;
 using XLabs.Platform.Device;
-using DorteFen.Helpers;
 using Rg.Plugins.Popup.Extensions;
 
 namespace DorteFen.Views
@@ -23,7 +21,7 @@ namespace DorteFen.Views
         }
 
         //返回
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             // Needs this page to have been pushed onto a NavigationPage stack.
             await Navigation.PopAsync();

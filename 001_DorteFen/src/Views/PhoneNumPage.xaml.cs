@@ -119,7 +119,7 @@ namespace DorteFen.Views
             }
         }
 
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }

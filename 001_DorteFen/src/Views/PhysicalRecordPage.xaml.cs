@@ -1,4 +1,3 @@
-using DorteFen.ViewModels.Include.UserCenter;
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -421,14 +420,11 @@ namespace DorteFen.Views
         void ListView_ItemDisappearing(object sender, Xamarin.Forms.ItemVisibilityEventArgs e)
         {
 
-            // A refresh in progress, a null item or a BindingContext that is not
-            // PhysicalRecordPageViewModel ends the handler before the index is worked out.
+            // A refresh in progress or a null item ends the handler before the index is worked
+            // out.
             if ((sender as ListView).IsRefreshing)
                 return;
             if (e.Item == null)
-                return;
-            var vm = BindingContext as PhysicalRecordPageViewModel;
-            if (vm == null)
                 return;
             // The index counts the items before e.Item. For the third item it is 2. If the item is
             // not in the source, it equals the item count. Count never goes below zero, so the

@@ -32,13 +32,13 @@ namespace DorteFen.Views
             }
         }
 
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }
 
 
-        async Task OnAddPicture(object sender, EventArgs e)
+        async void OnAddPicture(object sender, EventArgs e)
         {
             // The limit is checked before the picker opens, so a fourth picture is never picked.
             if (imageList.Count >= 3)
@@ -65,7 +65,7 @@ namespace DorteFen.Views
         }
 
 
-        async Task OnSubmitSuggestion(object sender, EventArgs e)
+        async void OnSubmitSuggestion(object sender, EventArgs e)
         {
             try
             {

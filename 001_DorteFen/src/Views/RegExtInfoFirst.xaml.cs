@@ -26,7 +26,7 @@ namespace DorteFen.Views
         /// <summary>
         /// 下一步操作
         /// </summary>
-        private async System.Threading.Tasks.Task OnNextStepAsync(object sender, System.EventArgs e)
+        private async void OnNextStepAsync(object sender, System.EventArgs e)
         {
             if (NextStepBtn.BindingContext == null)
             {
@@ -62,7 +62,7 @@ namespace DorteFen.Views
         /// <summary>
         /// 头像上传操作
         /// </summary>
-        private async System.Threading.Tasks.Task OnUserHeadImg(object sender, System.EventArgs e)
+        private async void OnUserHeadImg(object sender, System.EventArgs e)
         {
             var selectImage = await _imagePickerService.PickImageAsync();
             if (selectImage != null)

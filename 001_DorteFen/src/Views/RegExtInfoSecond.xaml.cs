@@ -42,7 +42,7 @@ namespace DorteFen.Views
         /// tap during the awaited push returns early. It is reset on each failed check and in
         /// OnAppearing, so coming back to this page re-enables the button.
         /// </summary>
-        private async Task OnNextStepAsync(object sender, EventArgs e){
+        private async void OnNextStepAsync(object sender, EventArgs e){
             if (NextStepBtn.BindingContext == null)
             {
                 NextStepBtn.BindingContext = false;
@@ -69,7 +69,7 @@ namespace DorteFen.Views
             await Navigation.PushAsync(new RegExtInfoThird(user));
         }
 
-        private async Task OnPreviousStepAsync(object sender, EventArgs e)
+        private async void OnPreviousStepAsync(object sender, EventArgs e)
 {
     await Navigation.PopAsync();
 }

@@ -26,13 +26,13 @@ namespace DorteFen.Views
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await this.Navigation.PopAsync();
         }
 
 
-        async Task OnFinishAsync(object sender, EventArgs e)
+        async void OnFinishAsync(object sender, EventArgs e)
         {
 
 

@@ -81,7 +81,7 @@ namespace DorteFen.Views
             }
         }
 
-        private async System.Threading.Tasks.Task OnWebCodeTextChanged(object sender, System.EventArgs e)
+        private async void OnWebCodeTextChanged(object sender, System.EventArgs e)
         {
             try
             {
@@ -160,7 +160,7 @@ namespace DorteFen.Views
         //微信登陆回调
         private void OnWxResp(object sender, WxRespEventArgs args)
         {
-            if (args.EventType == WxRespEventType.WX_EVENT_LOGIN)//事件类型-微信登陆
+            if (args.EventType == WX_EVENT_TYPE.WX_EVENT_LOGIN)//事件类型-微信登陆
             {
                 switch (args.RetCode)
                 {

@@ -230,7 +230,7 @@ namespace DorteFen.Views
             EventController.GetInstance().FireRenderMap(this, new MapRenderEventArgs(true));
         }
 
-        private async Task OnPreviousStepAsync(Object sender, EventArgs e)
+        private async void OnPreviousStepAsync(Object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }

@@ -92,7 +92,7 @@ namespace DorteFen.Views
             catch (Exception ex) { string expMsg = ex.Message; }
         }
 
-        private async Task OnPreviousStepAsync(object sender, EventArgs e)
+        private async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }
@@ -110,7 +110,7 @@ namespace DorteFen.Views
             catch (Exception ex) { string expMsg = ex.Message; }
         }
 
-        private void OnClearHis(object sender, ItemTappedEventArgs e)
+        private void OnClearHis(object sender, EventArgs e)
         {
             SqliteHelper.GetInstance().DeleteAllPois();
             // Clears the list immediately rather than re-querying the database.

@@ -11,7 +11,7 @@ using AsNum.XFControls.Services;
 using DorteFen.Model.Entity;
 using DorteFen.Controller.Http;
 using DorteFen.Controller.Http.Base;
-using DorteFen.Controller.Http.MethodType;
+using static DorteFen.Controller.Http.MethodType;
 using DorteFen.Utils;
 using XLabs.Forms.Controls;
 
@@ -79,7 +79,7 @@ namespace DorteFen.Views
                 LogManager.UploadLog(user, LogLevel.Log_Level.ERROR, error);
             }
         }
-        private async System.Threading.Tasks.Task OnPreviousStepAsync(object sender, EventArgs e)
+        private async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }
@@ -89,7 +89,7 @@ namespace DorteFen.Views
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private async System.Threading.Tasks.Task OnPurchaseAsync(object sender, EventArgs e)
+        private async void OnPurchaseAsync(object sender, EventArgs e)
         {
             try
             {
@@ -225,7 +225,7 @@ namespace DorteFen.Views
         /// This pops the Rg.Plugins.Popup stack, not the page navigation stack used by the back
         /// button.
         /// </summary>
-        async System.Threading.Tasks.Task Cancel_Clicked(object sender, EventArgs e)
+        async void Cancel_Clicked(object sender, EventArgs e)
         {
             // 关闭alert控件
             await PopupNavigation.PopAsync();

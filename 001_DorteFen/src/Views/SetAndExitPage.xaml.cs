@@ -62,7 +62,7 @@ namespace DorteFen.Views
             MenuItemsListView.ItemsSource = infoList;
         }
 
-        async Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }
@@ -71,14 +71,14 @@ namespace DorteFen.Views
         /// Clears the login on the shared user object and in stored preferences before returning to
         /// the start screen, so it is no longer remembered.
         /// </summary>
-        async Task OnExitAsync(object sender, EventArgs e)
+        async void OnExitAsync(object sender, EventArgs e)
         {
             this.user.login = "";
             App.UserPreferences.DeleteString("login");
             await Navigation.PopToRootAsync();
         }
 
-        async Task PersonalSet_ItemTapped(object sender, ItemTappedEventArgs e)
+        async void PersonalSet_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             if (!(e.Item is SetPageMenuItem item))
                 return;

@@ -12,7 +12,7 @@ namespace DorteFen.Views
             InitializeComponent();
         }
 
-        async System.Threading.Tasks.Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             // The navigation bar is hidden in XAML, so this tap area serves as the back button.
             await Navigation.PopAsync();     // 返回上一页

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DorteFen.Model.Entity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DorteFen.Views.CardCenter;
 using DorteFen.Controller.Event;
 using DorteFen.Controller.Http;
 
@@ -113,7 +112,7 @@ namespace DorteFen.Views
         /// <param name="sender"></param>
         /// <param name="e"></param>
         /// <returns></returns>
-        async System.Threading.Tasks.Task OnPreviousStepAsync(object sender, EventArgs e)
+        async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }
@@ -124,7 +123,7 @@ namespace DorteFen.Views
         /// <param name="sender"></param>
         /// <param name="e"></param>
         /// <returns></returns>
-        async System.Threading.Tasks.Task OnSetAsync(object sender, EventArgs e)
+        async void OnSetAsync(object sender, EventArgs e)
         {
             // BindingContext doubles as a tapped flag and is null on the first tap, so it is
             // seeded with false before the bool cast, which would otherwise throw on null.
@@ -189,7 +188,7 @@ namespace DorteFen.Views
                         return;
                     }
                     mitem.Tapped = true;
-                    Navigation.PushAsync(new PhysicalRecordPage(user));
+                    Navigation.PushAsync(new PhysicalRecordPage());
                     break;
                 case 2://打卡记录                    
                     if (mitem.Tapped)
@@ -243,7 +242,7 @@ namespace DorteFen.Views
         /// <param name="sender"></param>
         /// <param name="e"></param>
         /// <returns></returns>
-        async System.Threading.Tasks.Task SetMyInfoAsync(object sender, EventArgs e)
+        async void SetMyInfoAsync(object sender, EventArgs e)
         {
             // Same tapped-flag scheme as the settings button: seed with false, then cast and
             // check.

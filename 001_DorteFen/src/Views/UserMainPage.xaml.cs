@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.Forms.BaiduMaps;
 using AsNum.XFControls;
 
 using DorteFen.Controller.Http;
@@ -195,7 +194,7 @@ namespace DorteFen.Views
         /// tap before the page is pushed returns early, so the same page is never pushed twice.
         /// OnAppearing clears the flags.
         /// </summary>
-        async Task OnUserCenterTapped(object sender, EventArgs e)
+        async void OnUserCenterTapped(object sender, EventArgs e)
         {
             // A null context means no tap has happened yet, so it is treated as not busy.
             if(UserCenterBtn.BindingContext == null)
@@ -210,7 +209,7 @@ namespace DorteFen.Views
             await Navigation.PushAsync(new UserCenterPage(this.user));
         }
 
-        async Task OnInfoClicked(object sender, EventArgs e)
+        async void OnInfoClicked(object sender, EventArgs e)
         {
             if (InfoBtn.BindingContext == null)
             {
@@ -223,7 +222,7 @@ namespace DorteFen.Views
             InfoBtn.BindingContext = true;
             await Navigation.PushAsync(new NewInfoPage());
         }
-        async Task OnSearchClicked(object sender, EventArgs e)
+        async void OnSearchClicked(object sender, EventArgs e)
         {
             if (SearchBtn.BindingContext == null)
             {
@@ -318,7 +317,7 @@ namespace DorteFen.Views
                 LogManager.UploadLog(user, LogLevel.Log_Level.ERROR, code);
             }
         }
-        async Task OnScannerImgTapped(object sender, EventArgs e)
+        async void OnScannerImgTapped(object sender, EventArgs e)
         {
             if (scannerImage.BindingContext == null)
             {
@@ -331,7 +330,7 @@ namespace DorteFen.Views
             scannerImage.BindingContext = true;
             await Navigation.PushAsync(new ScanQRcodePage(user));
         }
-        async Task OnSupportImgTapped(object sender, EventArgs e)
+        async void OnSupportImgTapped(object sender, EventArgs e)
         {
             if (supportImage.BindingContext == null)
             {
@@ -344,7 +343,7 @@ namespace DorteFen.Views
             supportImage.BindingContext = true;
             await Navigation.PushAsync(new CustomerServicePage(user));
         }
-        async Task GymDetailsAsync(object sender, EventArgs e)
+        async void GymDetailsAsync(object sender, EventArgs e)
         {
             if (GymDetailBtn.BindingContext == null)
             {
@@ -360,7 +359,7 @@ namespace DorteFen.Views
         /// <summary>
         /// Shared by the card badge and the offer banner, so both use the CardRank flag.
         /// </summary>
-        async Task MonthCardAsync(object sender, EventArgs e)
+        async void MonthCardAsync(object sender, EventArgs e)
         {
             if (CardRank.BindingContext == null)
             {

@@ -2,10 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DorteFen.ViewModels;
-using DorteFen.Services;
-using DorteFen.Tools;
-using DorteFen.Views.Custom;
 
 namespace DorteFen.Views
 {
@@ -23,7 +19,7 @@ namespace DorteFen.Views
             Browser.Source = "http://www.fitness-portal.example/portal/html/yonghuzhinan.html";
         }
 
-        private async Task OnPreviousStepAsync(object sender, EventArgs e)
+        private async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }

@@ -34,7 +34,7 @@ namespace DorteFen.Views
         /// <summary>
         /// Wired from the XAML title bar tap gesture; pops this page off the navigation stack.
         /// </summary>
-        private async Task OnPreviousStepAsync(object sender, EventArgs e)
+        private async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }

@@ -124,7 +124,7 @@ namespace DorteFen.Views
 
         }
 
-        async Task RegLoginAsync(object sender, EventArgs e)
+        async void RegLoginAsync(object sender, EventArgs e)
         {
             try
             {
@@ -193,9 +193,9 @@ namespace DorteFen.Views
             
         }
 
-        async Task RegAgreementAsync(object sender, EventArgs e)
+        async void RegAgreementAsync(object sender, EventArgs e)
         {
-            await Navigation.PushAsync(new RegAgreementPage());
+            await Navigation.PushAsync(new UserProtocolPage());
         }
 
         void OnWebCodeFocused(object sender, FocusEventArgs e)

@@ -91,7 +91,7 @@ namespace DorteFen.Views
         }
 
         // 点击后退按钮
-        private async Task OnPreviousStepAsync(object sender, EventArgs e)
+        private async void OnPreviousStepAsync(object sender, EventArgs e)
         {
             // The navigation bar is hidden, so this tap is the page's back control; it needs the
             // page to have been pushed on a navigation stack.
