@@ -144,13 +144,13 @@ namespace DorteFen.Droid
                     // lastCenterPoint is left unchanged, so the next call tries again.
                     GymList.Clear();
                     var _params = new Dictionary<string, string>();
-					_params.Add("method", ((int)MethodType.GymManager_MethodType.GNearby).ToString());
+					_params.Add("method", ((int)MethodType.GymManager_MethodType.GymManager_GetList).ToString());
 					_params.Add("min_longtitude", ((float)centerPonit.Longitude - longtiOffset).ToString());
 					_params.Add("max_longtitude", ((float)centerPonit.Longitude + longtiOffset).ToString());
 					_params.Add("min_latitude", ((float)centerPonit.Latitude - latiOffset).ToString());
 					_params.Add("max_latitude", ((float)centerPonit.Latitude + latiOffset).ToString());
 
-                    GymList = (List<Gym>)GymManager.DoFunction(_params, MethodType.GymManager_MethodType.GNearby);
+                    GymList = (List<Gym>)GymManager.DoFunction(_params, MethodType.GymManager_MethodType.GymManager_GetList);
 
 					// This is stored only after a successful fetch, so the 1000 m threshold is
 					// measured from the last point that actually loaded gyms.
@@ -209,7 +209,7 @@ namespace DorteFen.Droid
 			{
 				switch (e.EventType)
 				{
-					case MAP_PAGE_EVENTS.OPEN:
+					case MAP_PAGE_EVENTS.MONTH_PRICE_CLICK:
 
 						for (int i = MarkerList.Count - 1; i >= 0; i--)
                         {
@@ -239,7 +239,7 @@ namespace DorteFen.Droid
                             }
 						}
 						break;
-					case MAP_PAGE_EVENTS.CLOSE:
+					case MAP_PAGE_EVENTS.PER_PRICE_CLICK:
 						for (int i = MarkerList.Count - 1; i >= 0; i--)
 						{
                             if (MarkerList[i].ExtraInfo.GetInt("type") == 0)
@@ -265,7 +265,7 @@ namespace DorteFen.Droid
 							}
 						}
 						break;
-					case MAP_PAGE_EVENTS.RESET_POS:
+					case MAP_PAGE_EVENTS.REFRESH_CLICK:
 						isSearchMode = false;
                         // Resets the zoom to 15 and recentres on the last known user position.
                         NativeMap.Map.SetMapStatus(MapStatusUpdateFactory.NewMapStatus(new MapStatus.Builder().Zoom(15).Build()));
@@ -440,6 +440,7 @@ namespace DorteFen.Droid
                 poiSearcher.SetOnGetPoiSearchResultListener(this);
 
                 routeSearcher.GetWalkingRouteResult += GetWalkingRouteResult;
+                routeSearcher.GetDrivingRouteResult += GetDrivingRouteResult;
 
                 EventController.GetInstance().PoiSearchClicked += PoiSearchClicked;
 
