@@ -1,4 +1,4 @@
-// Stand-in for ZXing.Net.Mobile.Forms (not served by NuGet here): the camera view; the screen's `scan <text>` hands it a decoded ZXing.Result through RaiseScanResult.
+// Stand-in for ZXing.Net.Mobile.Forms (not served by NuGet here): the camera view; the screen's `scan <text>` hands it a decoded ZXing.Result through RaiseScanResult; the torch shows as a `torch: on|off` line.
 using Xamarin.Forms;
 
 namespace ZXing.Net.Mobile.Forms
@@ -14,7 +14,8 @@ namespace ZXing.Net.Mobile.Forms
             BindableProperty.Create(nameof(IsAnalyzing), typeof(bool), typeof(ZXingScannerView), true);
 
         public static readonly BindableProperty IsTorchOnProperty =
-            BindableProperty.Create(nameof(IsTorchOn), typeof(bool), typeof(ZXingScannerView), false);
+            BindableProperty.Create(nameof(IsTorchOn), typeof(bool), typeof(ZXingScannerView), false,
+                propertyChanged: (b, o, n) => System.Console.WriteLine("torch: " + ((bool)n ? "on" : "off")));
 
         public event ScanResultDelegate OnScanResult;
 

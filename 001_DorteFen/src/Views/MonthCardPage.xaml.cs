@@ -67,6 +67,8 @@ namespace DorteFen.Views
                     mycardstack.Children.Add(
                                 new Label() { FontSize = 16, Text = "月卡", TextColor = Color.FromHex("#ffffff"), FontAttributes = FontAttributes.Bold },
                                 new Rectangle(0.95, 0.8, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.PositionProportional);
+                    // A tap on a card (shown as the diamond card) opens PaymentPage.
+                    mycardstack.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(async () => await DiamondCardAsync(mycardstack, EventArgs.Empty)) });
                     MyCardLayout.Children.Add(mycardstack);
                 }
             }
@@ -106,6 +108,8 @@ namespace DorteFen.Views
                     mycardstack.Children.Add(
                                 new Label() { FontSize = 16, Text = "年卡", TextColor = Color.FromHex("#ffffff"), FontAttributes = FontAttributes.Bold },
                                 new Rectangle(0.95, 0.8, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.PositionProportional);
+                    // A tap on a card (shown as the diamond card) opens PaymentPage.
+                    mycardstack.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(async () => await DiamondCardAsync(mycardstack, EventArgs.Empty)) });
                     MyCardLayout.Children.Add(mycardstack);
                 }
             }

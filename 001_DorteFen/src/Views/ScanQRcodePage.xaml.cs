@@ -99,8 +99,8 @@ namespace DorteFen.Views
                            // true condition to run on.
                            barcode.IsAnalyzing = true;
                            bool isAgain = await DisplayAlert("扫描二维码", "无效二维码", "确定", "取消");
-                           // The earlier animation loop ended when IsAnalyzing went false, so it
-                           // is started again here.
+                           // The earlier animation loop ended if it saw IsAnalyzing false between
+                           // legs; it is started again here only then.
                            if (barcode.IsAnalyzing)
                            {
                                ScanBarAnimationAsync();
@@ -180,6 +180,10 @@ namespace DorteFen.Views
         {
             // Each leg takes 1500 ms, moving between -90 and 90 from the centre, and the image is
             // swapped to match the direction of travel.
+            // A loop still in its leg goes on by itself; a second loop on the same view would abort
+            // the first's TranslateTo, whose continuation aborts the second's, without end.
+            if (ScanImg.AnimationIsRunning(nameof(ViewExtensions.TranslateTo)))
+                return;
             bool isTop = true;
             while (barcode.IsAnalyzing)
             {

@@ -792,7 +792,8 @@ namespace Xamarin.Forms.Platform.Android
 
         /// <summary>
         /// The element a target names on the top page: an x:Name, else the element showing that text (a label's
-        /// text, a button's, an entry's text or placeholder), exactly, else containing it. "T#n" takes the n-th match.
+        /// text, a button's, an entry's text or placeholder), exactly, else containing it, else an image by its source.
+        /// "T#n" takes the n-th match.
         /// </summary>
         static Element Find(string target)
         {
@@ -811,6 +812,8 @@ namespace Xamarin.Forms.Platform.Android
                 matches = all.Where(e => Texts(e).Any(t => t == target)).ToList();
             if (matches.Count == 0)
                 matches = all.Where(e => Texts(e).Any(t => t != null && t.Contains(target))).ToList();
+            if (matches.Count == 0) // a picture with no name or text: by its source, as shown after src=
+                matches = all.Where(e => e is Image img && Source(img.Source) == target).ToList();
             if (matches.Count < nth)
             {
                 Console.WriteLine("not found: " + Quote(target) + (nth > 1 ? " #" + nth : "") + " on " + TypeName(page));
