@@ -153,8 +153,9 @@ namespace DorteFen.Droid
                     GymList = (List<Gym>)GymManager.DoFunction(_params, MethodType.GymManager_MethodType.GymManager_GetList);
 
 					// This is stored only after a successful fetch, so the 1000 m threshold is
-					// measured from the last point that actually loaded gyms.
-					lastCenterPoint = centerPonit;
+					// measured from the last point that actually loaded gyms. A copy, because
+					// OnReceiveLocation changes myLocation in place.
+					lastCenterPoint = new LatLng(centerPonit.Latitude, centerPonit.Longitude);
 
 					return GymList;
 				}
@@ -220,7 +221,7 @@ namespace DorteFen.Droid
 								var view = View.Inflate(this.Context, Resource.Layout.map_maker, null);
 
 								var img = view.FindViewById(Resource.Id.img) as ImageView;
-								img.SetImageResource(Resource.Drawable.location_gym);
+								img.SetImageResource(MarkerList[i].ExtraInfo.GetBoolean("checked") ? Resource.Drawable.location_gym_ch : Resource.Drawable.location_gym);
 
 								var title = view.FindViewById(Resource.Id.text) as TextView;
 								var price = view.FindViewById(Resource.Id.price) as TextView;
@@ -231,6 +232,8 @@ namespace DorteFen.Droid
                                 // while the page is open.
                                 MarkerList[i].ExtraInfo.PutString("price", MarkerList[i].ExtraInfo.GetString("month_price"));
 								price.Text = MarkerList[i].ExtraInfo.GetString("month_price");
+								if (MarkerList[i].ExtraInfo.ContainsKey("textVisible") && !MarkerList[i].ExtraInfo.GetBoolean("textVisible"))
+									title.Visibility = price.Visibility = ViewStates.Invisible;
 
 								var descriptor = BitmapDescriptorFactory.FromView(view);
                                 (MarkerList[i] as Marker).Icon.Dispose();
@@ -247,7 +250,7 @@ namespace DorteFen.Droid
 								var view = View.Inflate(this.Context, Resource.Layout.map_maker, null);
 
 								var img = view.FindViewById(Resource.Id.img) as ImageView;
-								img.SetImageResource(Resource.Drawable.location_gym);
+								img.SetImageResource(MarkerList[i].ExtraInfo.GetBoolean("checked") ? Resource.Drawable.location_gym_ch : Resource.Drawable.location_gym);
 
 								var title = view.FindViewById(Resource.Id.text) as TextView;
 								var price = view.FindViewById(Resource.Id.price) as TextView;
@@ -257,6 +260,8 @@ namespace DorteFen.Droid
                                 // DrawGymNearBy stored at creation.
                                 MarkerList[i].ExtraInfo.PutString("price", MarkerList[i].ExtraInfo.GetString("per_price"));
                                 price.Text = MarkerList[i].ExtraInfo.GetString("per_price");
+                                if (MarkerList[i].ExtraInfo.ContainsKey("textVisible") && !MarkerList[i].ExtraInfo.GetBoolean("textVisible"))
+                                    title.Visibility = price.Visibility = ViewStates.Invisible;
 
 								var descriptor = BitmapDescriptorFactory.FromView(view);
 
@@ -869,7 +874,7 @@ namespace DorteFen.Droid
 
                 if(lines.Count > 0)
                 {
-                    EventController.GetInstance().FireRouteUpdate(this, new RouteUpdateEventArgs(lines[0].Distance, lines[0].Duration/60));
+                    // Only the route is redrawn; the page's figures stay the walking ones.
                     if (selGymMarker != null && routeCalcCount % 10 == 0)
                     {
                         ClearMarkers(MarkerType.ROUTE);
@@ -915,6 +920,8 @@ namespace DorteFen.Droid
 
                     title.Text = maker.ExtraInfo.GetString("name");
                     price.Text = maker.ExtraInfo.GetString("price");
+                    if (maker.ExtraInfo.ContainsKey("textVisible") && !maker.ExtraInfo.GetBoolean("textVisible"))
+                        title.Visibility = price.Visibility = ViewStates.Invisible;
 
                     maker.Icon.Dispose();
                     var descriptor = BitmapDescriptorFactory.FromView(view);
@@ -1109,6 +1116,8 @@ namespace DorteFen.Droid
 						var gymMarker = NativeMap.Map.AddOverlay(option);
 						MarkerList.Add(gymMarker);
 					}
+					// The new markers follow the zoom rule (texts hidden below 12).
+					OnMapStatusChangeFinish(this, new BaiduMap.MapStatusChangeFinishEventArgs(NativeMap.Map.MapStatus));
 				}
 			}catch(Exception e)
             {

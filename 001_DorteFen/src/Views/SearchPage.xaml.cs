@@ -136,6 +136,8 @@ namespace DorteFen.Views
                     Navigation.PopAsync();
 
                     PlaceItem item = e.Item as PlaceItem;
+                    // The history row's delete icon (the template's image, bound to funcimage).
+                    item.funcimage = "delete.png";
                     SqliteHelper.GetInstance().AddPoi(item);
                 }
             }

@@ -138,7 +138,7 @@ namespace DorteFen.Views
                     }
                     else
                     {
-                        CardRank.Source = "vip_gold.png";
+                        // The badge the constructor chose for the member's card stays.
                         RemainDaysLayout.IsVisible = true;
                         NoCardLayout.IsVisible = false;
                     }
