@@ -52,8 +52,8 @@ namespace DorteFen.Views
                 return;
             }
             NextStepBtn.BindingContext = true;
-            // Relies on sex being "" until a picture is tapped; null would pass this check.
-            if(user.sex == ""){
+            // sex stays null (or "") until a picture is tapped.
+            if(string.IsNullOrEmpty(user.sex)){
                 DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("请选择性别!", false);
                 NextStepBtn.BindingContext = false;
                 return;
