@@ -7,11 +7,13 @@ namespace DorteFen.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InfoDetailPage : ContentPage
     {
-        public InfoDetailPage(string url)
+        public InfoDetailPage(string url, string title = null)
         {
             InitializeComponent();
             // 打开消息的html页面
             Browser.Source = url;
+            if (title != null)
+                TitleLabel.Text = title;
         }
 
         async void OnPreviousStepAsync(object sender, EventArgs e)
