@@ -116,6 +116,24 @@ namespace DorteFen.Tests
         });
 
         [Fact]
+        public void YearCardAloneChecksIn() => NoHang(() =>
+        {
+            var month = app.State.Cards().Where(c => c.UserId == "1" && c.Kind == "month").ToList();
+            try
+            {
+                month.ForEach(c => c.UserId = "0");
+                app.StartSignedIn();
+                app.Run("tap scannerImage");
+                Assert.Contains("== SuccessPage", app.Run("scan " + Xidan));
+                Assert.Equal(("2", "year"), (app.State.Checkins().Last().GymId, app.State.Checkins().Last().CardType));
+            }
+            finally
+            {
+                month.ForEach(c => c.UserId = "1");
+            }
+        });
+
+        [Fact]
         public void WalletShowsCardsBalanceAndSpendingAndTopsUp()
         {
             app.StartSignedIn();

@@ -55,7 +55,7 @@ namespace DorteFen.Views
                            {
                                // The month card is checked before the year card, in the same order
                                // GetUserCardInfo queries them.
-                               if (this.user.monthCard.gym_id == qrCodeInfo.id)
+                               if (this.user.monthCard?.gym_id == qrCodeInfo.id)
                                {
                                    Dictionary<string, string> hashParam = new Dictionary<string, string>();
                                    hashParam.Add("method", ((int)MethodType.GymManager_MethodType.GymManager_UserCheckin).ToString());
