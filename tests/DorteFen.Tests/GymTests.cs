@@ -113,6 +113,7 @@ namespace DorteFen.Tests
             Assert.Contains("== SelectWayPage", offer);
             Assert.Contains("MonthPrice \"259元\"", offer);
             Assert.Equal(checkins + 1, app.State.Checkins().Count);
+            Assert.Contains("== ScanQRcodePage", app.Run("tap 取消"));
         });
 
         [Fact]

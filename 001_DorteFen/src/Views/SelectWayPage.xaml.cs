@@ -222,13 +222,11 @@ namespace DorteFen.Views
             year_Image.Checked = true;
         }
         /// <summary>
-        /// This pops the Rg.Plugins.Popup stack, not the page navigation stack used by the back
-        /// button.
+        /// The page was pushed on the navigation stack, so cancelling pops it from there.
         /// </summary>
         async void Cancel_Clicked(object sender, EventArgs e)
         {
-            // 关闭alert控件
-            await PopupNavigation.PopAsync();
+            await Navigation.PopAsync();
         }
     }
 }
