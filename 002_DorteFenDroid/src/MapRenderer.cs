@@ -47,6 +47,8 @@ namespace DorteFen.Droid
 		public LocationClient mLocationClient = null;
 
 		bool isSearchMode = false;
+		// The price the 次卡/月卡 switch last chose; new gym markers show it.
+		bool monthPrice = false;
 
         protected PoiSearch poiSearcher = PoiSearch.NewInstance();
 
@@ -211,6 +213,7 @@ namespace DorteFen.Droid
 				switch (e.EventType)
 				{
 					case MAP_PAGE_EVENTS.MONTH_PRICE_CLICK:
+						monthPrice = true;
 
 						for (int i = MarkerList.Count - 1; i >= 0; i--)
                         {
@@ -243,6 +246,7 @@ namespace DorteFen.Droid
 						}
 						break;
 					case MAP_PAGE_EVENTS.PER_PRICE_CLICK:
+						monthPrice = false;
 						for (int i = MarkerList.Count - 1; i >= 0; i--)
 						{
                             if (MarkerList[i].ExtraInfo.GetInt("type") == 0)
@@ -1025,10 +1029,10 @@ namespace DorteFen.Droid
         public void OnGetPoiResult(PoiResult p0)
         {
             try {
-                // A null list leaves the previous searchResult in place and raises no event.
+                // A null list (nothing found) raises an empty result.
                 var lst = p0.AllPoi;
                 if(lst == null) {
-                    return;
+                    lst = new List<PoiInfo>();
                 }
                 List<PoiItem> itemList = new List<PoiItem>();
 
@@ -1091,7 +1095,7 @@ namespace DorteFen.Droid
 						var price = view.FindViewById(Resource.Id.price) as TextView;
 
                         title.Text = g.name;
-                        price.Text = g.per_price + "元/次";
+                        price.Text = monthPrice ? g.month_price + "元/月" : g.per_price + "元/次";
 						var descriptor = BitmapDescriptorFactory.FromView(view);
 
 						var extraInfo = new Bundle();
@@ -1102,7 +1106,7 @@ namespace DorteFen.Droid
                         // Both price texts are stored so that the OPEN and CLOSE events can swap
                         // "price" without refetching.
                         extraInfo.PutString("month_price",g.month_price+ "元/月");
-                        extraInfo.PutString("price", g.per_price + "元/次");
+                        extraInfo.PutString("price", price.Text);
                         extraInfo.PutString("per_price", g.per_price + "元/次");
 
                         OverlayOptions option = new MarkerOptions()

@@ -34,7 +34,10 @@ namespace DorteFen.Tests
             Assert.DoesNotContain("年度会员答谢活动回顾", news); // older than the three months asked for
             string detail = app.Run("tap info1.png#2");
             Assert.Contains("== InfoDetailPage", detail);
-            Assert.Contains("url=http://www.fitness-service.example/media/resources/sysinfo/20180207092000.html", detail);
+            Assert.Contains("url=http://www.fitness-service.example/media/resources/sysinfo/20180226100000.html", detail);
+            Assert.Contains("新店开业：型动空间(天安门东)", detail);
+            app.Run("back");
+            Assert.Contains("sysinfo/20180207092000.html", app.Run("tap info1.png#1"));
         }
 
         [Fact]

@@ -148,7 +148,10 @@ namespace DorteFen.Tests
             Assert.Matches("\"动力健身\\(前门店\\)\"\\s+Label \"剩余20天\"\\s+Label \"卡号:M20180001\"\\s+Label \"月卡\"", cards);
             Assert.Matches("\"力美健\\(和平门店\\)\"\\s+Label \"剩余0天\"", cards);
             Assert.Matches("\"乐享健身\\(西单店\\)\"\\s+Label \"剩余200天\"\\s+Label \"卡号:Y20180001\"\\s+Label \"年卡\"", cards);
-            Assert.Contains("== PaymentPage", app.Run("tap 卡号:Y20180001"));
+            string pay = app.Run("tap 卡号:Y20180001");
+            Assert.Contains("== PaymentPage", pay);
+            Assert.Contains("Label_Money \"800元（升级）\"", pay);
+            Assert.Contains("Label_Balance \"余额128.50元\"", pay);
             app.Run("back");
             app.Run("back");
 
@@ -182,11 +185,11 @@ namespace DorteFen.Tests
             int before = app.State.Orders().Count, logs = app.State.LogLines().Count;
             app.Run("tap wechat_Image");
             string shown = app.Run("tap 充 值"); // no amount chosen
-            app.Run("type Additional_amount 5O");
+            app.Run("type Additional_amount 五十");
             shown += app.Run("tap 充 值");
             Assert.DoesNotContain("toast:", shown);
             Assert.Equal(before, app.State.Orders().Count);
-            Assert.Contains(app.State.LogLines().Skip(logs), l => l.Contains("FormatException"));
+            Assert.Contains(app.State.LogLines().Skip(logs), l => l.Contains("FormatException") && l.Contains("五十"));
         }
 
         [Fact]

@@ -94,6 +94,10 @@ namespace DorteFen.Tests
             app.Run("tap SearchBtn");
             string history = app.Run("wait 300"); // the history is read from SQLite off the loop
             Assert.Contains("1. 天坛公园 | src=delete.png\n    2. 北京站 | src=delete.png\n", history);
+            app.Run("type SearchBar 公园");
+            Assert.Contains("(0 rows)", app.Run("type SearchBar 无此地点"));
+            app.Run("type SearchBar");
+            Assert.Contains("(2 rows)", app.Run("wait 300"));
 
             app.Run("tap delete.png");
             history = app.Run("wait 300");
@@ -120,7 +124,9 @@ namespace DorteFen.Tests
                 map = app.Restart();
                 Assert.Contains("越健身越优惠，请点击", map);
                 Assert.Contains("== OneForMonthPage", app.Run("tap 次卡月优惠"));
-                Assert.Contains("== BalancePage", app.Run("tap 去充值"));
+                string balance = app.Run("tap 去充值");
+                Assert.Contains("== BalancePage", balance);
+                Assert.Contains("remainMoney \"128.50\"", balance);
             }
             finally
             {
@@ -141,8 +147,9 @@ namespace DorteFen.Tests
             Assert.Contains("marker: 动力健身(前门店) 35元/次 | icon location_gym_ch", app.Run("zoom 12"));
 
             app.Run("zoom 11");
+            app.Run("tap monthImage");
             app.Run("locate 31.23 121.47");
-            Assert.Contains("marker: 沪上健身(人民广场) 50元/次 (text hidden)", app.Run("wait 1100"));
+            Assert.Contains("marker: 沪上健身(人民广场) 459元/月 (text hidden)", app.Run("wait 1100"));
         }
 
         [Fact]

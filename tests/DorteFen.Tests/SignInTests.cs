@@ -164,6 +164,8 @@ namespace DorteFen.Tests
             Assert.Contains("== AboutUsPage", app.Run("item MenuItemsListView 4"));
             app.Run("back");
             Assert.Contains("sheet: 是否清除缓存？", app.Run("item MenuItemsListView 5"));
+            Assert.DoesNotContain("error:", app.Run("back")); // dismissed: no answer
+            app.Run("item MenuItemsListView 5");
             app.Run("answer 确定");
 
             Assert.Contains("== RequireCode", app.Run("tap 退出登录"));

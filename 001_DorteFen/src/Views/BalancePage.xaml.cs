@@ -31,7 +31,11 @@ namespace DorteFen.Views
             InitializeComponent();
             this.user = user;
             // This label is the source that later additions build on, so its text must stay
-            // parseable as a number.
+            // parseable as a number. The balance is fetched as MyWalletPage fetches it, whichever
+            // page opened this one.
+            HttpReturn returnRemainMoney = (HttpReturn)UserManager.DoFunction(this.user, MethodType.UserManager_MethodType.UserManager_GetRemainMoney);
+            if (returnRemainMoney.success.Equals("true"))
+                this.user.remainMoney = returnRemainMoney.obj;
             remainMoney.Text = this.user.remainMoney;
             // This subscribes to a shared singleton and is never unsubscribed in the code shown.
             // Each page instance keeps receiving WeChat results, and the event keeps the page

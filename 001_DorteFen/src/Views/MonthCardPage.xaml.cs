@@ -134,10 +134,9 @@ namespace DorteFen.Views
         /// </summary>
         async Task SilverCardAsync(object sender, EventArgs e)
         {
-            // The price is stored only in this field. PaymentPage is built without it, so the page
-            // it opens never receives this value.
+            // The price and the member are handed to the page it opens.
             Monthcard_Money = 400;
-            await Navigation.PushAsync(new PaymentPage());
+            await Navigation.PushAsync(new PaymentPage(user, Monthcard_Money));
         }
         /// <summary>
         ///黄金月卡
@@ -145,7 +144,7 @@ namespace DorteFen.Views
         async Task GoldenCardAsync(object sender, EventArgs e)
         {
             Monthcard_Money = 600;
-            await Navigation.PushAsync(new PaymentPage());
+            await Navigation.PushAsync(new PaymentPage(user, Monthcard_Money));
         }
         /// <summary>
         ///钻石月卡
@@ -153,7 +152,7 @@ namespace DorteFen.Views
         async Task DiamondCardAsync(object sender, EventArgs e)
         {
             Monthcard_Money = 800;
-            await Navigation.PushAsync(new PaymentPage());
+            await Navigation.PushAsync(new PaymentPage(user, Monthcard_Money));
         }
     }
 }

@@ -29,14 +29,14 @@ namespace DorteFen.Views
         }
 
         /// <summary>
-        /// Every notice picture shares this handler, so each one opens the same page whichever
-        /// notice was tapped.
+        /// Every notice picture shares this handler; the tapped notice comes as its parameter.
         /// </summary>
         void OnInfoDetailAsync(object sender, EventArgs e)
         {
             //通过html活动链接打开url
-            string url = RemoteUrl.FileUrl + "/resources/sysinfo/20180207092000.html";
-            Navigation.PushAsync(new InfoDetailPage(url));
+            var info = (PushInfo)((TappedEventArgs)e).Parameter;
+            string url = RemoteUrl.FileUrl + info.html_path;
+            Navigation.PushAsync(new InfoDetailPage(url, info.title));
         }
 
         //获取系统推送消息列表
@@ -57,7 +57,7 @@ namespace DorteFen.Views
                         VerticalOptions = LayoutOptions.CenterAndExpand
                     };
                     // Only the picture responds to taps, not the title or time.
-                    var tapped = new TapGestureRecognizer();
+                    var tapped = new TapGestureRecognizer { CommandParameter = info };
                     tapped.Tapped += OnInfoDetailAsync;
                     image.GestureRecognizers.Add(tapped);//给图像添加点击事件
 

@@ -13,11 +13,11 @@ namespace DorteFen.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentPage : ContentPage
     {
-        public PaymentPage()
+        public PaymentPage(DorteFen.Model.Entity.User user, int money)
         {
             InitializeComponent();
-            Label_Money.Text = "200元（升级）";
-            Label_Balance.Text = "余额36元";
+            Label_Money.Text = money + "元（升级）";
+            Label_Balance.Text = "余额" + user.remainMoney + "元";
         }
 
         //返回

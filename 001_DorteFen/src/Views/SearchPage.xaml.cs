@@ -45,12 +45,11 @@ namespace DorteFen.Views
         {
             try
             {
-                // An empty box shows historyList, but only Loadhis fills the list and it never
-                // assigns historyList, so this path binds whatever that field holds.
+                // An empty box shows the stored history again, as opening the page does.
                 if (args.NewTextValue == "")
                 {
                     lbHistory.Text = "历史搜索记录";
-                    PlaceList.ItemsSource = historyList;
+                    Loadhis();
                     operatelayout.IsVisible = true;
                 }
                 else

@@ -119,7 +119,7 @@ namespace DorteFen.Views
                 // Clearing the cache has no Tapped guard because it opens no page; it asks first
                 // and acts only on the confirm button.
                 case 5:
-                    if ((await DisplayActionSheet("是否清除缓存？", "取消", "确定")).Equals("确定"))
+                    if (await DisplayActionSheet("是否清除缓存？", "取消", "确定") == "确定")
                     {
                         App.UserPreferences.SetString("ukey", "");
                     }

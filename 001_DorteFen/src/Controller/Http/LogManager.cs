@@ -46,7 +46,7 @@ namespace DorteFen.Controller.Http
                 dic.Add("id", user.id);
                 dic.Add("content", logContent);
                 dic.Add("level", ((int)level).ToString());
-                string str = JsonConvert.SerializeObject(dic);
+                string str = JsonConvert.SerializeObject(dic, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeNonAscii });
                 client.DefaultRequestHeaders.Add("sign", str);
                 HttpResponseMessage httpResponse = client.PostAsync(theUri, null).Result;
                 Task<string> resultStr2 = httpResponse.Content.ReadAsStringAsync();
