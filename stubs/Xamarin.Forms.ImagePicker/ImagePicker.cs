@@ -27,7 +27,8 @@ namespace Xamarin.Forms.ImagePicker
             switch (source)
             {
                 case FileImageSource file:
-                    return new MemoryStream(File.ReadAllBytes(file.File));
+                    // A bare name that is no file here is a drawable, as Android resolves it: the head's Resources/drawable, copied beside the app.
+                    return new MemoryStream(File.ReadAllBytes(File.Exists(file.File) ? file.File : Path.Combine(AppContext.BaseDirectory, "Resources", "drawable", file.File)));
                 case StreamImageSource stream:
                     using (var s = await stream.Stream(CancellationToken.None).ConfigureAwait(false))
                     {

@@ -20,7 +20,7 @@ namespace DorteFen.Tests
             return app.Run("type WebCode " + app.State.PictureCodeFor(RemoteUrl.Token));
         }
 
-        /// <summary>Signs up a new member through the three steps, with only what they require.</summary>
+        /// <summary>Signs up a new member through the three steps, with only what they require: no picture picked, so the default reg_user_pic.png is their head picture.</summary>
         string Register(string phone, string nick)
         {
             ToVerifyCode(phone);
@@ -30,7 +30,10 @@ namespace DorteFen.Tests
             app.Run("tap 下一步");
             app.Run("tap manImage");
             app.Run("tap 下一步");
-            return app.Run("tap 完成");
+            string shown = app.Run("tap 完成"), id = app.State.UserByPhone(phone).Id;
+            Assert.Equal(File.ReadAllBytes(Path.Combine(System.AppContext.BaseDirectory, "Resources", "drawable", "reg_user_pic.png")),
+                File.ReadAllBytes(Path.Combine(app.State.DataDir, "resources", "user", id, id + ".png")));
+            return shown;
         }
 
         static string Other(string code) => code == "0000" ? "1111" : "0000";
