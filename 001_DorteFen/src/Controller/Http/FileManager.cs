@@ -20,7 +20,7 @@ namespace DorteFen.Controller.Http
                 HttpClient client = new HttpClient();
                 Uri theUri = new Uri(RemoteUrl.FileManager);
                 DateTime p_start = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-                long timesp = ((DateTime.Now.Ticks - p_start.Ticks) / 10000);
+                long timesp = ((DateTime.UtcNow.Ticks - p_start.Ticks) / 10000);
                 client.DefaultRequestHeaders.Add("timestamp", timesp.ToString());
                 client.DefaultRequestHeaders.Add("token", RemoteUrl.Token);
                 client.DefaultRequestHeaders.Add("sign", "fake");

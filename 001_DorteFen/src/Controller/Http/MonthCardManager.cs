@@ -17,7 +17,7 @@ namespace DorteFen.Controller.Http
                 HttpClient httpClient = new HttpClient();
                 Uri uriClient = new Uri(RemoteUrl.MonthCardManager);
                 DateTime startTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-                long timestamp = (DateTime.Now.Ticks - startTime.Ticks) / 10000;//计算时间戳,表示是第几个tick，精确到毫秒
+                long timestamp = (DateTime.UtcNow.Ticks - startTime.Ticks) / 10000;//计算时间戳,表示是第几个tick，精确到毫秒
                 Dictionary<string, string> param = new Dictionary<string, string>();
                 ICryptUtil cryptUtil = DependencyService.Get<ICryptUtil>();
                 //添加头部信息,不能添加QueryString
@@ -76,7 +76,7 @@ namespace DorteFen.Controller.Http
                 HttpClient httpClient = new HttpClient();
                 Uri uriClient = new Uri(RemoteUrl.MonthCardManager);
                 DateTime startTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-                long timestamp = (DateTime.Now.Ticks - startTime.Ticks) / 10000;//计算时间戳,表示是第几个tick，精确到毫秒
+                long timestamp = (DateTime.UtcNow.Ticks - startTime.Ticks) / 10000;//计算时间戳,表示是第几个tick，精确到毫秒
                 Dictionary<string, string> param = new Dictionary<string, string>();
                 ICryptUtil cryptUtil = DependencyService.Get<ICryptUtil>();
                 //添加头部信息,不能添加QueryString
@@ -126,7 +126,7 @@ namespace DorteFen.Controller.Http
                 HttpClient httpClient = new HttpClient();
                 Uri uriClient = new Uri(RemoteUrl.MonthCardManager);
                 DateTime startTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-                long timestamp = (DateTime.Now.Ticks - startTime.Ticks) / 10000;//计算时间戳,表示是第几个tick，精确到毫秒
+                long timestamp = (DateTime.UtcNow.Ticks - startTime.Ticks) / 10000;//计算时间戳,表示是第几个tick，精确到毫秒
                 Dictionary<string, string> param = new Dictionary<string, string>();
                 ICryptUtil cryptUtil = DependencyService.Get<ICryptUtil>();
                 //添加头部信息,不能添加QueryString

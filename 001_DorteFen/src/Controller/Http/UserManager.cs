@@ -23,7 +23,7 @@ namespace DorteFen.Controller.Http
                 Uri requestUri = new Uri(RemoteUrl.UserManager);
 
                 DateTime curDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-                DateTime dtNow = System.DateTime.Now;
+                DateTime dtNow = System.DateTime.UtcNow;
                 long timeStamp = (dtNow.Ticks - curDateTime.Ticks) / 10000;
 
                 Dictionary<String, String> dMap = new Dictionary<string, string>();

@@ -55,7 +55,7 @@ namespace DorteFen.Controller.Http
 
                 // 时间戳
                 DateTime startTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-                var timespan = DateTime.Now.Ticks - startTime.Ticks;
+                var timespan = DateTime.UtcNow.Ticks - startTime.Ticks;
                 long timestamp = timespan / TimeSpan.TicksPerMillisecond;
 
                 // json

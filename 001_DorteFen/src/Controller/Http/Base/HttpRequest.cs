@@ -19,7 +19,7 @@ namespace DorteFen.Controller.Http.Base
             {
                 HttpClient httpClient = new HttpClient();
                 DateTime startTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-                long timestamp = (DateTime.Now.Ticks - startTime.Ticks) / TimeSpan.TicksPerMillisecond;
+                long timestamp = (DateTime.UtcNow.Ticks - startTime.Ticks) / TimeSpan.TicksPerMillisecond;
                 ICryptUtil des = DependencyService.Get<ICryptUtil>();
                 httpClient.DefaultRequestHeaders.Add("timestamp", timestamp.ToString());
                 httpClient.DefaultRequestHeaders.Add("token", RemoteUrl.Token);
