@@ -50,7 +50,7 @@ namespace DorteFen.Controller.Http
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
 
                 var uri = new System.Uri(RemoteUrl.AliPayUnifyOrder);
 

@@ -16,7 +16,7 @@ namespace DorteFen.Controller.Http
         {
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 Uri theUri = new Uri(RemoteUrl.AppManager);
                 DateTime p_start = new DateTime(1970, 1, 1, 0, 0, 0, 0);
                 long timesp = ((DateTime.UtcNow.Ticks - p_start.Ticks) / 10000);

@@ -196,7 +196,7 @@ namespace DorteFen.Controller.Http
 
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 Uri uriClient = new Uri(RemoteUrl.GymManager);
                 DateTime startTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
                 long timestamp = (DateTime.UtcNow.Ticks - startTime.Ticks) / 10000;//计算时间戳,表示是第几个tick，精确到毫秒
@@ -278,7 +278,7 @@ namespace DorteFen.Controller.Http
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 Uri uriClient = new Uri(RemoteUrl.GymManager);
                 DateTime startTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
                 long timestamp = (DateTime.UtcNow.Ticks - startTime.Ticks) / 10000;//计算时间戳,表示是第几个tick，精确到毫秒

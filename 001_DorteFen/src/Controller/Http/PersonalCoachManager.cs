@@ -29,7 +29,7 @@ namespace DorteFen.Controller.Http
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
 
                 var uri = new System.Uri(RemoteUrl.PersonalCoachManager);
 
@@ -96,7 +96,7 @@ namespace DorteFen.Controller.Http
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
 
                 var uri = new System.Uri(RemoteUrl.PersonalCoachManager);
 

@@ -31,7 +31,7 @@ namespace DorteFen.Controller.Http
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
 
                 var uri = new System.Uri(RemoteUrl.UserLessonManager);
 
@@ -99,7 +99,7 @@ namespace DorteFen.Controller.Http
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
 
                 var uri = new System.Uri(RemoteUrl.UserLessonManager);
 
@@ -165,7 +165,7 @@ namespace DorteFen.Controller.Http
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
 
                 var uri = new System.Uri(RemoteUrl.UserLessonManager);
 
@@ -224,7 +224,7 @@ namespace DorteFen.Controller.Http
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
 
                 var uri = new System.Uri(RemoteUrl.UserLessonManager);
 

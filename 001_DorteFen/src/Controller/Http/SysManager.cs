@@ -31,7 +31,7 @@ namespace DorteFen.Controller.Http
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
 
                 var uri = new System.Uri(RemoteUrl.SysManager);
 

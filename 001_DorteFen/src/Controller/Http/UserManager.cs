@@ -19,7 +19,7 @@ namespace DorteFen.Controller.Http
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 Uri requestUri = new Uri(RemoteUrl.UserManager);
 
                 DateTime curDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);

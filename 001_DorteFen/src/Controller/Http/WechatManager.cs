@@ -48,7 +48,7 @@ namespace DorteFen.Controller.Http
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
 
                 var uri = new System.Uri(RemoteUrl.WxPayUnifyOrder);
 

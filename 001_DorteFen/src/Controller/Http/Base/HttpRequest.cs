@@ -17,7 +17,7 @@ namespace DorteFen.Controller.Http.Base
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 DateTime startTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
                 long timestamp = (DateTime.UtcNow.Ticks - startTime.Ticks) / TimeSpan.TicksPerMillisecond;
                 ICryptUtil des = DependencyService.Get<ICryptUtil>();
