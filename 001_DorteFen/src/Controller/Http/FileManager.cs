@@ -82,13 +82,13 @@ namespace DorteFen.Controller.Http
                         }
                     
                     case MethodType.FileManager_MethodType.FileManager_UserFriendsCircle:
+                    case MethodType.FileManager_MethodType.FileManager_GymMedia:
                     default:
                         {
                             //暂时不支持
                             return null;
                         }
 
-                    case MethodType.FileManager_MethodType.FileManager_GymMedia:
                     case MethodType.FileManager_MethodType.FileManager_UserHead:
                         {
                             dic.Add("method", 3.ToString());
