@@ -130,6 +130,8 @@ namespace DorteFen.Controller.Http
                                 caseEnumerator1.Dispose();
                             }
                         }
+                        //更新token
+                        RemoteUrl.UpdateToken(response4);
                         return JsonConvert.DeserializeObject<HttpReturn>(response4.Content.ReadAsStringAsync().Result);
                     case MethodType.UserManager_MethodType.UserManager_UploadHeadPhoto:
                         dMap.Add("method", ((int)method).ToString());
