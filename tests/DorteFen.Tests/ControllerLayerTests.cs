@@ -37,6 +37,11 @@ namespace DorteFen.Tests
             Assert.Equal("77", order["partnerid"]);
             Assert.Equal("wx20", order["prepayid"]);
             Assert.Null(WechatManager.StringToDictionary(""));
+            Assert.Empty(WechatManager.StringToDictionary("{}"));
+            order = WechatManager.StringToDictionary("{package=Sign=WXPay, body=月卡,年卡, sign=C0}");
+            Assert.Equal("Sign=WXPay", order["package"]);
+            Assert.Equal("月卡,年卡", order["body"]);
+            Assert.Equal("C0", order["sign"]);
         }
     }
 }

@@ -32,11 +32,19 @@ namespace DorteFen.Controller.Http
 
             // 分割
             String[] values = value.Split(',');
+            String key = null;
             foreach (String str in values)
             {
-                String[] keyValue = str.Split('=');
+                String[] keyValue = str.Split(new[] { '=' }, 2);
+                if (keyValue.Length < 2)
+                {
+                    // 无'='的一段是上一个值里的','之后部分
+                    if (key != null) result[key] = result[key] + "," + str.TrimEnd();
+                    continue;
+                }
 
-                result.Add(keyValue[0].Trim(), keyValue[1].Trim());
+                key = keyValue[0].Trim();
+                result.Add(key, keyValue[1].Trim());
             }
 
             return result;
