@@ -84,7 +84,8 @@ namespace DorteFen.Droid
                 MapView.SetMapCustomEnable(true);
             }catch(Exception e)
             {
-                LogManager.UploadLog(this.Map.user, LogLevel.Log_Level.ERROR, e.ToString());
+                // No element is set yet while the renderer is being constructed.
+                LogManager.UploadLog(new User(), LogLevel.Log_Level.ERROR, e.ToString());
             }
         }
 
@@ -184,6 +185,8 @@ namespace DorteFen.Droid
                 EventController.GetInstance().PoiSearchClicked -= PoiSearchClicked;
 
                 EventController.GetInstance().PoiShow -= PoiShow;
+
+                EventController.GetInstance().RenderMap -= RenderMap;
 
                 this.Map.MapEventHandler -= this.MapEventHandler;
 
@@ -408,7 +411,11 @@ namespace DorteFen.Droid
 			if (e.OldElement != null)
             {
                 EventController.GetInstance().RenderMap -= RenderMap;
-                this.Map.MapEventHandler -= this.MapEventHandler;
+                EventController.GetInstance().PoiSearchClicked -= PoiSearchClicked;
+                EventController.GetInstance().PoiShow -= PoiShow;
+                routeSearcher.GetWalkingRouteResult -= GetWalkingRouteResult;
+                routeSearcher.GetDrivingRouteResult -= GetDrivingRouteResult;
+                e.OldElement.MapEventHandler -= this.MapEventHandler;
 
 				NativeMap.Map.MarkerClick -= OnMarkerClick;
 
@@ -424,6 +431,15 @@ namespace DorteFen.Droid
                 mapview.Map.SetOnMapLoadedCallback(null);
 
                 mapview.OnDestroy();
+
+                mLocationClient.Stop();
+                mLocationClient.UnRegisterLocationListener(this);
+
+                // The new element gets a map view of its own, not the destroyed one.
+                if (e.NewElement != null)
+                {
+                    SetNativeControl(new MapView(Context));
+                }
 
 			}
 

@@ -30,6 +30,12 @@ namespace DorteFen.Tests
             map = app.Run("wait 1100");
             Assert.Contains("marker: 沪上健身(人民广场) 50元/次 | icon location_gym", map);
             Assert.DoesNotContain("动力健身", map);
+
+            // The map's style file cannot be written: the map still shows its gyms.
+            string style = System.IO.Path.Combine(Android.App.Application.DataDir, "sdcard", "custom_config.json");
+            System.IO.File.Delete(style);
+            System.IO.Directory.CreateDirectory(style);
+            Assert.Contains(Qianmen, app.Restart());
         }
 
         [Fact]
