@@ -81,13 +81,18 @@ namespace DorteFen
                         MainPage = new NavigationPage(new RequireCode());
                     }
                 }
+                else
+                {
+                    MainPage = new NavigationPage(new RequireCode());
+                }
             }
             catch (Exception e)
             {
                 // The error is uploaded along with the loaded user and then swallowed, so
-                // construction still completes.
+                // construction still completes, on the sign-in code screen.
                 string message = e.ToString();
                 LogManager.UploadLog(user, LogLevel.Log_Level.ERROR, message);
+                MainPage = new NavigationPage(new RequireCode());
             }
         }
 

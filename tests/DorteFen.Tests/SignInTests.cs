@@ -69,6 +69,12 @@ namespace DorteFen.Tests
             string waited = app.Run("wait 1000");
             Assert.Contains("btnVerifiCode \"(11", waited);
             Assert.DoesNotContain("(119S)", waited);
+            string sent = app.State.SmsCodeFor(AppHost.SeedPhone);
+            app.Run("tap 《用户注册协议》");
+            string back = app.Run("back");
+            Assert.DoesNotContain("验证码发送成功", back);
+            Assert.DoesNotContain("(119S)", back);
+            Assert.Equal(sent, app.State.SmsCodeFor(AppHost.SeedPhone));
 
             app.Run("type Code 12");
             Assert.Contains("toast: 请输入4位验证码", app.Run("tap 注册/登录"));
@@ -126,9 +132,17 @@ namespace DorteFen.Tests
             app.Run("tap manImage");
             app.Run("date birthday " + System.DateTime.Today.AddYears(-13).ToString("yyyy-MM-dd"));
             Assert.Contains("toast: 暂不对未满14周岁人群提供服务!", app.Run("tap 下一步"));
-            app.Run("date birthday 2000-01-01");
+            app.Run("date birthday " + System.DateTime.Today.AddYears(-14).AddDays(1).ToString("yyyy-MM-dd"));
+            Assert.Contains("toast: 暂不对未满14周岁人群提供服务!", app.Run("tap 下一步"));
+            app.Run("date birthday " + System.DateTime.Today.AddYears(-14).ToString("yyyy-MM-dd"));
             Assert.Contains("page: RegExtInfoThird", app.Run("tap 下一步"));
             Assert.Null(app.State.UserByPhone(phone));
+
+            var seed = app.State.UserByPhone(AppHost.SeedPhone);
+            seed.Phone = phone; // taken meanwhile: the back end refuses, and 完成 works again after
+            try { Assert.Contains("toast: 注册用户信息失败:该手机号已注册", app.Run("tap 完成")); }
+            finally { seed.Phone = AppHost.SeedPhone; }
+            Assert.Contains("page: UserMainPage", app.Run("tap 完成"));
         }
 
         [Fact]
@@ -140,6 +154,8 @@ namespace DorteFen.Tests
             Assert.Contains("== RequireCode", shown);
             Assert.Contains("Phone \"" + AppHost.SeedPhone + "\"", shown);
             Assert.Contains("toast: 您尚未安装微信", app.Run("tap weixin.png"));
+
+            Assert.Contains("== RequireCode", app.Start(("phone", AppHost.SeedPhone), ("sign", AppHost.SeedSecret), ("login", "other")));
         }
 
         [Fact]
@@ -189,6 +205,21 @@ namespace DorteFen.Tests
             Assert.Contains("toast: 请输入11位手机号码", app.Run("tap btnVerifiCode"));
             app.Run("type NewNumber " + AppHost.SeedPhone);
             Assert.Contains("toast: 更换的手机号不能和旧手机号相同", app.Run("tap btnVerifiCode"));
+
+            const string free = "13570001007";
+            app.Run("type NewNumber " + free);
+            app.Run("type Code 1234");
+            Assert.Contains("toast: 修改用户手机号失败:", app.Run("tap 确定")); // no code asked for
+            app.Run("tap btnVerifiCode");
+            string code = app.State.SmsCodeFor(free);
+            app.Run("type Code " + Other(code));
+            Assert.Contains("toast: 修改用户手机号失败:", app.Run("tap 确定")); // wrong code
+            app.Run("type NewNumber 13570001008");
+            app.Run("type Code " + code);
+            Assert.Contains("toast: 修改用户手机号失败:", app.Run("tap 确定")); // number changed after the code
+            Assert.Equal(AppHost.SeedPhone, app.State.UserByPhone(AppHost.SeedPhone).Phone);
+            app.Run("back");
+            app.Run("tap 更换手机号");
 
             app.Run("type NewNumber " + taken);
             app.Run("tap btnVerifiCode");

@@ -43,10 +43,6 @@ namespace DorteFen.Views
                 return;
             }
 
-            // The stored phone is replaced with the new number before the SMS request, so the code
-            // request and the later update both carry the new number, and the equality check above
-            // compares against the last requested number afterwards.
-            user.phone = NewNumber.Text;
             // Not awaited, so the handler returns at the first Task.Delay while the countdown
             // keeps running on the UI thread.
             SetTheTimerAsync();
@@ -91,7 +87,9 @@ namespace DorteFen.Views
                 
                 // This is a synchronous request made on the UI thread, so the page blocks until it
                 // returns.
-                HttpReturn response = (HttpReturn)UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_GetSMSCode);
+                // The code goes to the entered number; the shared user keeps its phone until the
+                // change is saved.
+                HttpReturn response = (HttpReturn)UserManager.DoFunction(new User { phone = NewNumber.Text, ukey = user.ukey }, MethodType.UserManager_MethodType.UserManager_GetSMSCode);
 
                 var ret = new
                 {
@@ -145,13 +143,21 @@ namespace DorteFen.Views
                 return;
             }
 
-            HttpReturn response = (HttpReturn)UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_UpdateDetail);
+            // The entered number and code are checked first and the update sends that number; if
+            // either fails the shared user gets its old phone back.
+            string oldPhone = user.phone;
+            user.phone = NewNumber.Text;
+            user.smscode = Code.Text;
+            HttpReturn response = (HttpReturn)UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_VerifySMSCode);
+            if (response.success.Equals("true"))
+                response = (HttpReturn)UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_UpdateDetail);
             if (response.success.Equals("true"))
             {
                 DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("修改用户手机号成功", false);
             }
             else
             {
+                user.phone = oldPhone;
                 DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("修改用户手机号失败:" + response.obj, false);
             }
         }

@@ -58,9 +58,9 @@ namespace DorteFen.Views
                 NextStepBtn.BindingContext = false;
                 return;
             }
-            // Compares calendar years only: in 2024 any birth date in 2010, even December, passes
-            // as 14.
-            if(DateTime.Now.Date.Year-birthday.Date.Year<14){
+            // Refused until the 14th birthday: in December 2024 a birth date of 31 December 2010
+            // is still 13.
+            if(birthday.Date.AddYears(14)>DateTime.Now.Date){
                 DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("暂不对未满14周岁人群提供服务!", false);
                 NextStepBtn.BindingContext = false;
                 return;

@@ -94,6 +94,7 @@ namespace DorteFen.Views
                 else
                 {
                     DependencyService.Get<IToast>().Show("注册用户信息失败:" + httpReturn.obj, false);
+                    this.NextStepBtn.BindingContext = false;
                 }
                 
                 httpReturn = null;
@@ -104,7 +105,8 @@ namespace DorteFen.Views
                 string errMsg = ex.Message;
                 //写入日志
                 Controller.Http.LogManager.UploadLog(user, LogLevel.Log_Level.ERROR, errMsg);
-
+                DependencyService.Get<IToast>().Show("注册用户信息失败:" + errMsg, false);
+                this.NextStepBtn.BindingContext = false;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using LeoJHarris.EnhancedEntry.Plugin.Abstractions;
 using DorteFen.Model.Entity;
 using Xamarin.Forms;
@@ -19,6 +20,8 @@ namespace DorteFen.Views
 
         private Boolean bTimerSwitch = false;
 
+        private Boolean bCodeSent = false;
+
         int nSeconds;
 
         public VerifyCode (User user)
@@ -36,9 +39,8 @@ namespace DorteFen.Views
 
             bvVerifiCode.BackgroundColor = Color.FromHex("#D9D9D9");
 
-            GetVerifiCode();
-
-            nSeconds = 120;
+            // A code that was not sent frees the button at once.
+            nSeconds = GetVerifiCode() ? 120 : 0;
 
             while (bTimerSwitch == true)
             {
@@ -70,7 +72,7 @@ namespace DorteFen.Views
             SetTheTimerAsync();
         }
 
-        void GetVerifiCode()
+        bool GetVerifiCode()
         {
             try
             {
@@ -80,7 +82,7 @@ namespace DorteFen.Views
                 {
                     DependencyService.Get<IToast>().Show("请输入手机号！", false);
 
-                    return;
+                    return false;
                 }                
 
                 this.user.ukey = App.UserPreferences.GetString("ukey");
@@ -114,12 +116,15 @@ namespace DorteFen.Views
                     }                    
                 }
 
+                return hr.success.Equals("true");
             }
             catch (Exception exception)
             {
                 string msg = exception.Message;
 
                 LogManager.UploadLog(this.user, LogLevel.Log_Level.ERROR, msg);
+
+                return false;
             }
 
         }
@@ -213,16 +218,27 @@ namespace DorteFen.Views
         {
             base.OnAppearing();
 
-            this.bTimerSwitch = true;
+            // The code is sent when the page first shows; coming back to it (e.g. from the
+            // agreement) leaves the running countdown as it is.
+            if (!this.bCodeSent)
+            {
+                this.bCodeSent = true;
 
-            this.SetTheTimerAsync();
+                this.bTimerSwitch = true;
+
+                this.SetTheTimerAsync();
+            }
 
             this.RegLoginBtn.BindingContext = false;
         }
 
         protected override void OnDisappearing()
         {
-            this.bTimerSwitch = false;
+            // The countdown stops once the page has left its navigation for good.
+            if (!Navigation.NavigationStack.Contains(this))
+            {
+                this.bTimerSwitch = false;
+            }
         }
 
     }
