@@ -159,7 +159,7 @@ namespace DorteFen.Tests
         public void ProfileChangesAreSavedAndShown()
         {
             var me = app.State.UserByPhone(AppHost.SeedPhone);
-            var (nick, birthday, city) = (me.NickName, me.Birthday, me.City);
+            var (nick, birthday, city, head) = (me.NickName, me.Birthday, me.City, me.HeadPhotoExt);
             string png = Path.Combine(Path.GetTempPath(), "dortefen-tests", "head-" + Guid.NewGuid().ToString("N") + ".png");
             File.WriteAllBytes(png, Convert.FromBase64String(
                 "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC"));
@@ -191,10 +191,11 @@ namespace DorteFen.Tests
                 Assert.Contains("nickname \"铁人三项\"", shown);
                 Assert.Contains("birthday date=1991-02-03", shown);
                 Assert.Contains("address \"上海\"", shown);
+                Assert.Contains("headImg src=" + url, shown);
             }
             finally
             {
-                (me.NickName, me.Birthday, me.City) = (nick, birthday, city);
+                (me.NickName, me.Birthday, me.City, me.HeadPhotoExt) = (nick, birthday, city, head);
                 app.Run("pick none");
                 File.Delete(png);
             }
@@ -206,9 +207,10 @@ namespace DorteFen.Tests
             var me = app.State.UserByPhone(AppHost.SeedPhone);
             var (nick, city) = (me.NickName, me.City);
             Center();
+            int listening = InfoPagesListening();
             app.Run("tap SetMyInfoTapped");
             app.Run("pick none");
-            Assert.Contains("headImg src=http://www.fitness-service.example/media/resources/user/1/1.png", app.Run("tap headImg"));
+            Assert.Contains("headImg src=head_man.png", app.Run("tap headImg")); // the seeded member has no picture
 
             app.Run("tap nickname");
             app.Run("type NickName 不要了");
@@ -216,8 +218,23 @@ namespace DorteFen.Tests
             app.Run("tap address");
             app.Run("type City 广州");
             Assert.Contains("address \"" + city + "\"", app.Run("tap 取消"));
+            me.Id = "0"; // the back end refuses the save: the city stays as it was
+            try
+            {
+                app.Run("tap address");
+                app.Run("type City 深圳");
+                string shown = app.Run("tap 确定");
+                Assert.Contains("toast: 修改城市失败:", shown);
+                Assert.Contains("address \"" + city + "\"", shown);
+            }
+            finally { me.Id = "1"; }
             Assert.Contains("username \"" + nick + "\"", app.Run("back"));
             Assert.Equal((nick, city), (me.NickName, me.City));
+            Assert.Equal(listening, InfoPagesListening()); // the closed page no longer listens
         }
+
+        static int InfoPagesListening() =>
+            (typeof(DorteFen.Controller.Event.EventController).GetField("UserInfoUpdate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(DorteFen.Controller.Event.EventController.GetInstance()) as Delegate)?.GetInvocationList().Count(d => d.Target is DorteFen.Views.MyInfoGridPage) ?? 0;
     }
 }

@@ -27,10 +27,18 @@ namespace DorteFen.Views
             OKBtn.BindingContext = "true";
 
             // Stored as a date-only string, e.g. 7 March 1990 becomes "1990-03-07".
+            string oldBirthday = user.birthday;
             user.birthday = Birthday.Date.ToString("yyyy-MM-dd");
             HttpReturn httpReturn = (HttpReturn)UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_UpdateDetail);
-            // Raised after the update call so listeners receive the changed user.
-            EventController.GetInstance().FireUserInfoUpdate(this, new UserInfoUpdateEventArgs(user));
+            // Raised after a saved update so listeners receive the changed user; a refused one
+            // puts the old birthday back.
+            if (httpReturn.success.Equals("true"))
+                EventController.GetInstance().FireUserInfoUpdate(this, new UserInfoUpdateEventArgs(user));
+            else
+            {
+                user.birthday = oldBirthday;
+                DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("修改生日失败:" + httpReturn.obj, false);
+            }
 
             await PopupNavigation.PopAsync(true);
         }

@@ -26,11 +26,17 @@ namespace DorteFen.Views {
             this.OKBtn.BindingContext = "true";
 
             // The city is set before the update and the event so both carry the new value, and the
-            // dialog closes only afterwards.
+            // dialog closes only afterwards. A refused update puts the old city back instead.
+            string oldCity = this.user.city;
             this.user.city = this.City.Text;
             var httpRetrun=(Model.Entity.HttpReturn)Controller.Http.UserManager.DoFunction(this.user, Controller.Http.MethodType.UserManager_MethodType.UserManager_UpdateDetail);
 
-            Controller.Event.EventController.GetInstance().FireUserInfoUpdate(this, new Controller.Event.UserInfoUpdateEventArgs(this.user));
+            if (httpRetrun.success.Equals("true"))
+                Controller.Event.EventController.GetInstance().FireUserInfoUpdate(this, new Controller.Event.UserInfoUpdateEventArgs(this.user));
+            else {
+                this.user.city = oldCity;
+                global::Xamarin.Forms.DependencyService.Get<global::AsNum.XFControls.Services.IToast>().Show("修改城市失败:" + httpRetrun.obj, false);
+            }
 
             await Rg.Plugins.Popup.Services.PopupNavigation.PopAsync(true);
         }

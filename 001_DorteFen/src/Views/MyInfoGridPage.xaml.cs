@@ -4,6 +4,7 @@ using DorteFen.Controller.Event;
 using DorteFen.Controller.Http;
 using DorteFen.Model.Entity;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.ImagePicker;
@@ -36,9 +37,10 @@ namespace DorteFen.Views
                 nickname.Text = user.nick_name;
 
                 // For user id 42 this gives FileUrl + "/resources/user/42/42.png". Caching is off
-                // so a freshly uploaded avatar is fetched again, not served from cache.
+                // so a freshly uploaded avatar is fetched again, not served from cache. A user
+                // without an uploaded avatar (no head_photo_ext) gets the default by sex below.
                 string remote_url = RemoteUrl.FileUrl + "/resources/user/" + user.id + "/" + user.id + ".png";
-                headImg.Source = new UriImageSource
+                headImg.Source = string.IsNullOrEmpty(user.head_photo_ext) ? null : new UriImageSource
                 {
                     Uri = new Uri(remote_url),
                     CachingEnabled = false,
@@ -131,7 +133,9 @@ namespace DorteFen.Views
                     file.file_ext = "png";
                     file.file_cont.Source = imageSource;
                     file.imageBytes = _imagePickerService.ImageBytes;
-                    FileManager.DoFunction(user, file, MethodType.FileManager_MethodType.FileManager_UserHead);
+                    // A stored avatar is the user's from now on, also for pages opened later.
+                    if (((HttpReturn)FileManager.DoFunction(user, file, MethodType.FileManager_MethodType.FileManager_UserHead)).success.Equals("true"))
+                        user.head_photo_ext = file.file_ext;
                 }
             }
 
@@ -171,6 +175,14 @@ namespace DorteFen.Views
             // Clears the avatar busy flag each time the page shows again, including after the
             // picker closes, so the avatar can be picked again.
             SetHeadImgTapped.BindingContext = false;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // Once the page has left its navigation for good it stops listening, so the singleton
+            // no longer keeps it alive or refills it.
+            if (!Navigation.NavigationStack.Contains(this)) EventController.GetInstance().UserInfoUpdate -= UserInfoUpdate;
         }
 
         protected override bool OnBackButtonPressed()

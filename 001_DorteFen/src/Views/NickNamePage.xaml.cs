@@ -24,13 +24,20 @@ namespace DorteFen.Views
 
         private async void OK_Clicked(object sender, EventArgs e)
         {
-            // The entered text is written into the shared User object before saving, so it changes
-            // even if the server call fails.
+            // The entered text is written into the shared User object before saving, and the old
+            // name is put back if the server call fails.
+            string oldNickName = user.nick_name;
             user.nick_name = NickName.Text;
             HttpReturn result = (HttpReturn)UserManager.DoFunction(user, UserManager_MethodType.UserManager_UpdateDetail);
-            // Listeners get the same User instance after the save call returns; the popup closes
+            // Listeners get the same User instance after a saved call returns; the popup closes
             // last.
-            EventController.GetInstance().FireUserInfoUpdate(this, new UserInfoUpdateEventArgs(user));
+            if (result.success.Equals("true"))
+                EventController.GetInstance().FireUserInfoUpdate(this, new UserInfoUpdateEventArgs(user));
+            else
+            {
+                user.nick_name = oldNickName;
+                DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("修改昵称失败:" + result.obj, false);
+            }
             await PopupNavigation.PopAsync(true);
         }
 

@@ -10,31 +10,35 @@ namespace DorteFen.Views
     public partial class SexModifyPage
     {
         public User user { get; set; }
+        string sex;
         public SexModifyPage(User user)
         {
             InitializeComponent();
             this.user = user;
+            sex = user.sex;
+            // The XAML starts with the man image checked; a stored female value checks the woman.
+            if (sex == "女") womanImage.Checked = true;
         }
 
         private void OnManImgTapped(object sender, System.EventArgs e)
         {
-            // Both boxes are set explicitly so that exactly one stays checked. The XAML starts
-            // with the man image checked, whatever the user's stored value.
+            // Both boxes are set explicitly so that exactly one stays checked.
             manImage.Checked = true;
             womanImage.Checked = false;
-            // This writes to the shared user record at tap time, before OK is pressed.
-            user.sex = "男";
+            // The choice is kept here and written to the shared user record only by OK.
+            sex = "男";
         }
 
         private void OnWomanImgTapped(object sender, System.EventArgs e)
         {
             manImage.Checked = false;
             womanImage.Checked = true;
-            user.sex = "女";
+            sex = "女";
         }
 
         async void OK_Clicked(object sender, System.EventArgs e)
         {
+            user.sex = sex;
             // Listeners get the same user instance and are notified before the pop-up closes.
             EventController.GetInstance().FireUserInfoUpdate(this, new UserInfoUpdateEventArgs(user));
             await Rg.Plugins.Popup.Services.PopupNavigation.PopAsync();
