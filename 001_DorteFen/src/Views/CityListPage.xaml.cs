@@ -30,8 +30,8 @@ namespace DorteFen.Views
                     new DataPickerItem { Name = "石家庄市" },
                     new DataPickerItem { Name = "唐山市" },
                     new DataPickerItem { Name = "秦皇岛市" },
-                    new DataPickerItem { Name = "秦皇岛市" },
                     new DataPickerItem { Name = "邯郸市" },
+                    new DataPickerItem { Name = "邢台市" },
                 }
             },
             new DataPickerItem

@@ -376,18 +376,19 @@ namespace DorteFen.Views
             if (!isAnimation)
             {
                 isAnimation = true;
-                // Showing card two hides card one. Hiding card two leaves card one as it is.
-                if (!gradetwo.IsVisible)
+                // Only the content is toggled, so the card stays visible and can be tapped again.
+                // Showing card two's content hides card one's. Hiding it leaves card one's as it is.
+                if (!gradetwo.Content.IsVisible)
                 {
-                    gradetwo.IsVisible = true;
-                    if (gradeone.IsVisible)
+                    gradetwo.Content.IsVisible = true;
+                    if (gradeone.Content.IsVisible)
                     {
-                        gradeone.IsVisible = false;
+                        gradeone.Content.IsVisible = false;
                     }
                 }
                 else
                 {
-                    gradetwo.IsVisible = false;
+                    gradetwo.Content.IsVisible = false;
                 }
                 isAnimation = false;
             }
@@ -398,18 +399,19 @@ namespace DorteFen.Views
             if (!isAnimation)
             {
                 isAnimation = true;
-                // Showing card three hides card two only. Card one keeps its current visibility.
-                if (!gradethree.IsVisible)
+                // Showing card three's content hides card two's only. Card one's keeps its current
+                // visibility.
+                if (!gradethree.Content.IsVisible)
                 {
-                    gradethree.IsVisible = true;
-                    if (gradetwo.IsVisible)
+                    gradethree.Content.IsVisible = true;
+                    if (gradetwo.Content.IsVisible)
                     {
-                        gradetwo.IsVisible = false;
+                        gradetwo.Content.IsVisible = false;
                     }
                 }
                 else
                 {
-                    gradethree.IsVisible = false;
+                    gradethree.Content.IsVisible = false;
                 }
                 isAnimation = false;
             }
