@@ -205,7 +205,7 @@ namespace DorteFen.Tests
         public void ProfileCancelsAndEmptyPickChangeNothing()
         {
             var me = app.State.UserByPhone(AppHost.SeedPhone);
-            var (nick, city) = (me.NickName, me.City);
+            var (nick, city, birthday) = (me.NickName, me.City, me.Birthday);
             Center();
             int listening = InfoPagesListening();
             app.Run("tap SetMyInfoTapped");
@@ -226,11 +226,13 @@ namespace DorteFen.Tests
                 string shown = app.Run("tap 确定");
                 Assert.Contains("toast: 修改城市失败:", shown);
                 Assert.Contains("address \"" + city + "\"", shown);
+                Assert.Contains("toast: 修改生日失败:", app.Run("date birthday 1985-01-01"));
             }
             finally { me.Id = "1"; }
             Assert.Contains("username \"" + nick + "\"", app.Run("back"));
-            Assert.Equal((nick, city), (me.NickName, me.City));
             Assert.Equal(listening, InfoPagesListening()); // the closed page no longer listens
+            Assert.Contains("birthday date=" + birthday, app.Run("tap SetMyInfoTapped"));
+            Assert.Equal((nick, city, birthday), (me.NickName, me.City, me.Birthday));
         }
 
         static int InfoPagesListening() =>

@@ -159,9 +159,15 @@ namespace DorteFen.Views
         private void OnSetBirthdayAsync(object sender, DateChangedEventArgs e)
         {
             // The birthday is saved to the server on every date selection, not when leaving the
-            // page.
+            // page. A refused save keeps the old birthday in the shared user.
+            string oldBirthday = user.birthday;
             user.birthday = birthday.Date.ToString("yyyy-MM-dd");
             HttpReturn http_ret = (HttpReturn)UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_UpdateDetail);
+            if (!http_ret.success.Equals("true"))
+            {
+                user.birthday = oldBirthday;
+                DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("修改生日失败:" + http_ret.obj, false);
+            }
         }
 
         private async void OnSetCityAsync(object sender, EventArgs e)
