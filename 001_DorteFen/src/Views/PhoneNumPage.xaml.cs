@@ -54,10 +54,8 @@ namespace DorteFen.Views
             bvVerifiCode.BackgroundColor = Color.FromHex("#D9D9D9");
 
             // 获取验证码
-            GetVerifiCode();
-
-            // 倒计时
-            nSeconds = 120;
+            // 倒计时; a code that was not sent frees the button at once.
+            nSeconds = GetVerifiCode() ? 120 : 0;
             // The label counts 119 down to 0, one step per second. At zero the button is restored
             // and the flag is cleared, so the loop ends after one more delay, about 121 s in all.
             while (bTimerSwitch)
@@ -79,7 +77,7 @@ namespace DorteFen.Views
             }
         }
 
-        void GetVerifiCode()
+        bool GetVerifiCode()
         {
             try
             {
@@ -107,6 +105,7 @@ namespace DorteFen.Views
                     DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("请求短信验证码失败:更换的手机号已经注册", false);
                 else
                     DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("请求短信验证码失败:" + ret.code, false);
+                return response.success.Equals("true");
             }
             catch (Exception ex)
             {
@@ -114,6 +113,7 @@ namespace DorteFen.Views
                 string error = ex.Message;
 
                 LogManager.UploadLog(user, LogLevel.Log_Level.ERROR, error);
+                return false;
             }
         }
 
