@@ -43,10 +43,6 @@ namespace DorteFen.Views
                 return;
             }
 
-            // The stored phone is replaced with the new number before the SMS request, so the code
-            // request and the later update both carry the new number, and the equality check above
-            // compares against the last requested number afterwards.
-            user.phone = NewNumber.Text;
             // Not awaited, so the handler returns at the first Task.Delay while the countdown
             // keeps running on the UI thread.
             SetTheTimerAsync();
@@ -58,10 +54,8 @@ namespace DorteFen.Views
             bvVerifiCode.BackgroundColor = Color.FromHex("#D9D9D9");
 
             // 获取验证码
-            GetVerifiCode();
-
-            // 倒计时
-            nSeconds = 120;
+            // 倒计时; a code that was not sent frees the button at once.
+            nSeconds = GetVerifiCode() ? 120 : 0;
             // The label counts 119 down to 0, one step per second. At zero the button is restored
             // and the flag is cleared, so the loop ends after one more delay, about 121 s in all.
             while (bTimerSwitch)
@@ -83,7 +77,7 @@ namespace DorteFen.Views
             }
         }
 
-        void GetVerifiCode()
+        bool GetVerifiCode()
         {
             try
             {
@@ -91,7 +85,9 @@ namespace DorteFen.Views
                 
                 // This is a synchronous request made on the UI thread, so the page blocks until it
                 // returns.
-                HttpReturn response = (HttpReturn)UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_GetSMSCode);
+                // The code goes to the entered number; the shared user keeps its phone until the
+                // change is saved.
+                HttpReturn response = (HttpReturn)UserManager.DoFunction(new User { phone = NewNumber.Text, ukey = user.ukey }, MethodType.UserManager_MethodType.UserManager_GetSMSCode);
 
                 var ret = new
                 {
@@ -109,6 +105,7 @@ namespace DorteFen.Views
                     DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("请求短信验证码失败:更换的手机号已经注册", false);
                 else
                     DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("请求短信验证码失败:" + ret.code, false);
+                return response.success.Equals("true");
             }
             catch (Exception ex)
             {
@@ -116,6 +113,7 @@ namespace DorteFen.Views
                 string error = ex.Message;
 
                 LogManager.UploadLog(user, LogLevel.Log_Level.ERROR, error);
+                return false;
             }
         }
 
@@ -145,13 +143,21 @@ namespace DorteFen.Views
                 return;
             }
 
-            HttpReturn response = (HttpReturn)UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_UpdateDetail);
+            // The entered number and code are checked first and the update sends that number; if
+            // either fails the shared user gets its old phone back.
+            string oldPhone = user.phone;
+            user.phone = NewNumber.Text;
+            user.smscode = Code.Text;
+            HttpReturn response = (HttpReturn)UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_VerifySMSCode);
+            if (response.success.Equals("true"))
+                response = (HttpReturn)UserManager.DoFunction(user, MethodType.UserManager_MethodType.UserManager_UpdateDetail);
             if (response.success.Equals("true"))
             {
                 DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("修改用户手机号成功", false);
             }
             else
             {
+                user.phone = oldPhone;
                 DependencyService.Get<AsNum.XFControls.Services.IToast>().Show("修改用户手机号失败:" + response.obj, false);
             }
         }
