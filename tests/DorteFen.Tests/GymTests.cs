@@ -117,6 +117,17 @@ namespace DorteFen.Tests
         });
 
         [Fact]
+        public void CodeOfAGymTheBackEndLacksStillOffersCards() => NoHang(() =>
+        {
+            app.StartSignedIn();
+            app.Run("tap scannerImage");
+            string offer = app.Run("scan {\"id\":\"99\",\"name\":\"无此馆\"}");
+            Assert.Contains("== SelectWayPage", offer);
+            Assert.Contains("OncePrice \"元\"", offer);
+            Assert.Contains("== ScanQRcodePage", app.Run("tap 取消"));
+        });
+
+        [Fact]
         public void YearCardAloneChecksIn() => NoHang(() =>
         {
             var month = app.State.Cards().Where(c => c.UserId == "1" && c.Kind == "month").ToList();

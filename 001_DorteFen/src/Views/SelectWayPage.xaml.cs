@@ -37,11 +37,10 @@ namespace DorteFen.Views
             // 根据健身房Id查询健身房详情
             GetGymDetailById(gymId);
 
-            // gymDetail stays null if the lookup fails or throws, and these lines then raise
-            // NullReferenceException.
-            OncePrice.Text = gymDetail.per_price + "元";
-            MonthPrice.Text = gymDetail.month_price + "元";
-            YearPrice.Text = gymDetail.year_price + "元";
+            // gymDetail stays null if the lookup fails or throws; the prices then show no amount.
+            OncePrice.Text = gymDetail?.per_price + "元";
+            MonthPrice.Text = gymDetail?.month_price + "元";
+            YearPrice.Text = gymDetail?.year_price + "元";
         }
 
         /// <summary>
