@@ -67,6 +67,24 @@ namespace DorteFen.Tests
             map = app.Run("tap GymDetailBtn");
             Assert.Contains("== GymDetailPage", map);
             Assert.Contains("乐享健身(西单店)", map);
+
+            // A gym the back end no longer has: no panel, so no details of the gym tapped before.
+            app.Run("back");
+            var gyms = ((DorteFenService.World)typeof(DorteFenService.ServiceState)
+                .GetField("W", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(app.State)).Gyms;
+            int at = gyms.FindIndex(g => g.Name == "力美健(和平门店)");
+            var gone = gyms[at];
+            gyms.RemoveAt(at);
+            try
+            {
+                map = app.Run("marker 力美健");
+                Assert.Contains("route: ", map);
+                Assert.DoesNotContain("GymDetailBtn", map);
+            }
+            finally
+            {
+                gyms.Insert(at, gone);
+            }
         }
 
         [Fact]

@@ -108,9 +108,9 @@ namespace DorteFen.Views
         }
 
         /// <summary>
-        /// Selecting a marker fetches that gym's detail and shows the panel while hiding both
-        /// banners. Deselecting hides the panel and brings back the banner for the active price
-        /// mode.
+        /// Selecting a marker fetches that gym's detail and, once it has it, shows the panel while
+        /// hiding both banners. Deselecting hides the panel and brings back the banner for the
+        /// active price mode.
         /// </summary>
         public void MarkerCheck(object sender, MarkerCheckEventArgs arg)
         {
@@ -142,7 +142,9 @@ namespace DorteFen.Views
                         RemainDaysLayout.IsVisible = true;
                         NoCardLayout.IsVisible = false;
                     }
-                    topPanel.IsVisible = true;
+                    // Without the tapped gym's detail the panel stays shut, so its details button
+                    // never opens another gym.
+                    topPanel.IsVisible = httpReturn.success.Equals("true");
                     topBtn.IsVisible = false;
                     topMonthBtn.IsVisible = false;
                 }
@@ -159,7 +161,8 @@ namespace DorteFen.Views
                     if (monthImage.Checked)
                     {
                         topBtn.IsVisible = false;
-                        topMonthBtn.IsVisible = true;
+                        // As on switching to monthly prices: only a member without a month card.
+                        topMonthBtn.IsVisible = user.monthCard == null;
                     }
                 }
             }
