@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -33,7 +34,7 @@ namespace DorteFen.Views
         {
             InitializeComponent();
             // The handler is attached to the shared event controller, so payment responses reach
-            // this page instance.
+            // this page instance until OnDisappearing finds it popped.
             EventController.GetInstance().OnWxResp += OnWxResp;
             bAllowClick = true;
 
@@ -239,6 +240,18 @@ namespace DorteFen.Views
 
             // The click guard is re-enabled each time the page is shown again.
             bAllowClick = true;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            // A page that has left the navigation stack is gone for good, so the shared controller
+            // lets go of it; one only covered by another page keeps its handler.
+            if (!Navigation.NavigationStack.Contains(this))
+            {
+                EventController.GetInstance().OnWxResp -= OnWxResp;
+            }
         }
         void OnSuggestion(object sender, EventArgs e)
         {

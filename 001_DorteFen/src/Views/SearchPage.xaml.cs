@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using AsNum.XFControls;
 using System.Collections.Generic;
+using System.Linq;
 using DorteFen.Utils;
 using DorteFen.Controller.Event;
 
@@ -19,9 +20,20 @@ namespace DorteFen.Views
             // Not awaited: the constructor returns before history is loaded, and any exception
             // from the query is not observed.
             Loadhis();
-            // Subscribes to a singleton's event and is never removed here, so every page instance
-            // keeps receiving results and stays referenced by the controller.
+            // Subscribes to a singleton's event; OnDisappearing removes it once the page is popped.
             EventController.GetInstance().PoiSearchResult += PioSearchResult;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            // A page that has left the navigation stack is gone for good, so the shared controller
+            // lets go of it.
+            if (!Navigation.NavigationStack.Contains(this))
+            {
+                EventController.GetInstance().PoiSearchResult -= PioSearchResult;
+            }
         }
 
         private async Task Loadhis()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DorteFen.Model.Entity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -278,7 +279,12 @@ namespace DorteFen.Views
 
         protected override void OnDisappearing()
         {
-            
+            // A page that has left the navigation stack is gone for good, so the shared controller
+            // lets go of it; one only covered by another page keeps its handler.
+            if (!Navigation.NavigationStack.Contains(this))
+            {
+                EventController.GetInstance().UserInfoUpdate -= UserInfoUpdate;
+            }
         }
 
     }
