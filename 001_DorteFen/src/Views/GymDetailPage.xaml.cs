@@ -86,7 +86,7 @@ namespace DorteFen.Views
 
                 // Both the description and the placeholder are split on the exact separator "|*|",
                 // and each piece becomes one equipment label.
-                string[] strAry = (gymDetail.description == null) ? "例：跑步机 * 10 | *| 动感单车 * 8 | *| 哑铃 * 50 | *| 杠铃 * 20".Split(new string[] { "|*|" }, StringSplitOptions.None) : gymDetail.description.Split(new string[] { "|*|" }, StringSplitOptions.None);
+                string[] strAry = (gymDetail.description == null) ? "例：跑步机 * 10|*|动感单车 * 8|*|哑铃 * 50|*|杠铃 * 20".Split(new string[] { "|*|" }, StringSplitOptions.None) : gymDetail.description.Split(new string[] { "|*|" }, StringSplitOptions.None);
 
                 if (strAry.Length > 0)
                 {
