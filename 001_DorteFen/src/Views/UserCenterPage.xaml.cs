@@ -78,7 +78,9 @@ namespace DorteFen.Views
             // Caching is off so that a new image uploaded to the same URL is fetched again instead
             // of reusing an old copy.
             headImg.Source = new UriImageSource { Uri = new Uri(url), CachingEnabled = false };
-            if (headImg.Source == null)
+            // A member who never uploaded a head image has no head_photo_ext; the default by sex
+            // stands in for it.
+            if (string.IsNullOrEmpty(user.head_photo_ext))
             {
                 if (user.sex == "女")
                 {
