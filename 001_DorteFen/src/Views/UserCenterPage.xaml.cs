@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DorteFen.Model.Entity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -77,7 +78,9 @@ namespace DorteFen.Views
             // Caching is off so that a new image uploaded to the same URL is fetched again instead
             // of reusing an old copy.
             headImg.Source = new UriImageSource { Uri = new Uri(url), CachingEnabled = false };
-            if (headImg.Source == null)
+            // A member who never uploaded a head image has no head_photo_ext; the default by sex
+            // stands in for it.
+            if (string.IsNullOrEmpty(user.head_photo_ext))
             {
                 if (user.sex == "女")
                 {
@@ -278,7 +281,12 @@ namespace DorteFen.Views
 
         protected override void OnDisappearing()
         {
-            
+            // A page that has left the navigation stack is gone for good, so the shared controller
+            // lets go of it; one only covered by another page keeps its handler.
+            if (!Navigation.NavigationStack.Contains(this))
+            {
+                EventController.GetInstance().UserInfoUpdate -= UserInfoUpdate;
+            }
         }
 
     }
