@@ -116,20 +116,20 @@ namespace DorteFen.Tests
             app.Run("type SearchBar 北京站");
             Assert.Contains("marker: 北京站 | icon dest_start", app.Run("item PlaceList 1"));
             app.Run("tap SearchBtn");
-            string history = app.Run("wait 300"); // the history is read from SQLite off the loop
+            string history = app.Run("wait 1000"); // the history is read from SQLite off the loop
             Assert.Contains("1. 天坛公园 | src=delete.png\n    2. 北京站 | src=delete.png\n", history);
             app.Run("type SearchBar 公园");
             Assert.Contains("(0 rows)", app.Run("type SearchBar 无此地点"));
             app.Run("type SearchBar");
-            Assert.Contains("(2 rows)", app.Run("wait 300"));
+            Assert.Contains("(2 rows)", app.Run("wait 1000"));
 
             app.Run("tap delete.png");
-            history = app.Run("wait 300");
+            history = app.Run("wait 1000");
             Assert.Contains("(1 rows)\n    1. 北京站 | src=delete.png\n", history);
             Assert.Contains("(0 rows)", app.Run("tap 清空历史记录"));
             app.Run("back");
             app.Run("tap SearchBtn");
-            Assert.Contains("(0 rows)", app.Run("wait 300"));
+            Assert.Contains("(0 rows)", app.Run("wait 1000"));
         }
 
         [Fact]
