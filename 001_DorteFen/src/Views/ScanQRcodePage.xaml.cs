@@ -42,11 +42,12 @@ namespace DorteFen.Views
                        // loop, which runs only while IsAnalyzing is true.
                        barcode.IsAnalyzing = false;
                        var barResult = result.Text;
-                       // A quick text test that the payload carries id and name before it is
-                       // parsed as JSON into QRCodeInfo.
-                       if (barResult.Contains("id") && barResult.Contains("name"))
+                       // A quick text test that the payload carries id and name, and that it
+                       // parses as JSON into QRCodeInfo; any other payload is an invalid code.
+                       QRCodeInfo qrCodeInfo = null;
+                       try { qrCodeInfo = JsonConvert.DeserializeObject<QRCodeInfo>(barResult); } catch (JsonException) { }
+                       if (barResult.Contains("id") && barResult.Contains("name") && qrCodeInfo != null)
                        {
-                           QRCodeInfo qrCodeInfo = JsonConvert.DeserializeObject<QRCodeInfo>(barResult);
                            
                            // GetUserCardInfo stores the fetched card on user.monthCard or
                            // user.yearCard, and the gym_id checks below read those values, so it
@@ -95,12 +96,12 @@ namespace DorteFen.Views
                        }
                        else
                        {
-                           // Analysis resumes before the alert so the animation loop below has a
-                           // true condition to run on.
-                           barcode.IsAnalyzing = true;
+                           // Analysis resumes only once the alert is answered, so a code still in
+                           // front of the camera does not raise alert upon alert.
                            bool isAgain = await DisplayAlert("扫描二维码", "无效二维码", "确定", "取消");
+                           barcode.IsAnalyzing = true;
                            // The earlier animation loop ended if it saw IsAnalyzing false between
-                           // legs; it is started again here only then.
+                           // legs; it is started again here, and returns at once if it had not.
                            if (barcode.IsAnalyzing)
                            {
                                ScanBarAnimationAsync();
