@@ -92,7 +92,12 @@ namespace DorteFen.Tests
             app.Run("back");
 
             Assert.Contains("alert: 扫描二维码 | 无效二维码 [确定 / 取消]", app.Run("scan https://example.com/?gym=1"));
-            Assert.Contains("== ScanQRcodePage", app.Run("answer 确定"));
+            app.Run("scan https://example.com/?gym=1"); // still in front of the camera
+            string answered = app.Run("answer 确定");
+            Assert.Contains("== ScanQRcodePage", answered);
+            Assert.DoesNotContain("alert:", answered); // one alert for it, not one per sighting
+            Assert.Contains("alert: 扫描二维码 | 无效二维码", app.Run("scan https://example.com/?id=1&name=2")); // both words, no JSON
+            app.Run("answer 确定");
             Assert.Contains("torch: on", app.Run("tap 打开灯光"));
             Assert.Contains("torch: off", app.Run("tap 打开灯光"));
             Assert.Contains("== SuccessPage", app.Run("scan " + Qianmen)); // scanning goes on after the alert
@@ -152,6 +157,11 @@ namespace DorteFen.Tests
             Assert.Contains("== PaymentPage", pay);
             Assert.Contains("Label_Money \"800元（升级）\"", pay);
             Assert.Contains("Label_Balance \"余额128.50元\"", pay);
+            app.Run("tap pay_zfb_Image");
+            pay = app.Run("tap wechat_Image");
+            Assert.Contains("CheckBox pay_zfb_Image unchecked", pay);
+            Assert.Contains("CheckBox wechat_Image checked", pay);
+            Assert.Contains("CheckBox wechat_Image unchecked", app.Run("tap wechat_Image"));
             app.Run("back");
             app.Run("back");
 
@@ -163,6 +173,7 @@ namespace DorteFen.Tests
             app.Run("type Additional_amount 66.5");
             app.Run("tap pay_zfb_Image");
             Assert.Contains("alipay order: ", app.Run("tap 充 值"));
+            Assert.Contains("CheckBox pay_zfb_Image unchecked", app.Run("tap pay_zfb_Image"));
             var orders = NewOrders(before);
             Assert.Equal(new[] { ("wechat", 3, 100m), ("alipay", 3, 66.5m) }, orders.Select(o => (o.Channel, o.PayType, o.Price)));
             Assert.All(orders, o => Assert.True(o.UserId == "1" && !o.Paid));
@@ -187,7 +198,7 @@ namespace DorteFen.Tests
             string shown = app.Run("tap 充 值"); // no amount chosen
             app.Run("type Additional_amount 五十");
             shown += app.Run("tap 充 值");
-            Assert.DoesNotContain("toast:", shown);
+            Assert.DoesNotContain("toast: 您尚未安装微信", shown);
             Assert.Equal(before, app.State.Orders().Count);
             Assert.Contains(app.State.LogLines().Skip(logs), l => l.Contains("FormatException") && l.Contains("五十"));
         }

@@ -19,10 +19,15 @@ namespace DorteFen.Views
     {
 
         /// <summary>
-        /// Amount in yuan that is charged and later added to the shown balance. It stays 0 until a
-        /// preset is tapped or a custom amount is typed, so an order can be placed for 0.
+        /// Amount in yuan that is charged. It stays 0 until a preset is tapped or a custom amount
+        /// is typed, so an order can be placed for 0.
         /// </summary>
         private float lodamt;
+
+        /// <summary>
+        /// Amount of the last order handed to WeChat, added to the shown balance once it is paid.
+        /// </summary>
+        private float paidamt;
 
         public DorteFen.Model.Entity.User user { get; set; }
 
@@ -221,8 +226,10 @@ namespace DorteFen.Views
         /// <param name="e"></param>
         private void Onpay_zfb_ImageTapped(object sender, EventArgs e)
         {
-            // Setting Checked from inside its own CheckChanged handler may raise the event again.
-            // Both handlers only set fixed values, so repeated calls settle into the same state.
+            // Setting Checked from inside a CheckChanged handler raises the other box's event
+            // again; a box being cleared does nothing, so the two handlers do not set each other
+            // off without end.
+            if (!this.pay_zfb_Image.Checked) return;
             this.pay_zfb_Image.Checked = true;
             this.wechat_Image.Checked = false;
         }
@@ -233,6 +240,7 @@ namespace DorteFen.Views
         /// <param name="e"></param>
         private void Onwechat_ImageTapped(object sender, EventArgs e)
         {
+            if (!this.wechat_Image.Checked) return;
             this.wechat_Image.Checked = true;
             this.pay_zfb_Image.Checked = false;
         }
@@ -247,12 +255,11 @@ namespace DorteFen.Views
                         // Codes -1 and -2 are ignored, so the shown balance changes only on code
                         // 0.
                         case 0:
-                            // The amount added here is whatever lodamt holds when WeChat answers.
-                            // It is not the amount the order was placed with. If a preset is
-                            // tapped after paying and before the answer arrives, the wrong sum is
-                            // added. Single.Parse throws when remainMoney.Text is not a number,
-                            // for example when user.remainMoney was null or blank.
-                            remainMoney.Text= (Single.Parse(remainMoney.Text) + lodamt).ToString();
+                            // The amount added here is the one the order was placed with, even if
+                            // a preset is tapped after paying and before the answer arrives.
+                            // Single.Parse throws when remainMoney.Text is not a number, for
+                            // example when user.remainMoney was null or blank.
+                            remainMoney.Text= (Single.Parse(remainMoney.Text) + paidamt).ToString();
                             break;
                         case -2:
                             break;
@@ -268,9 +275,9 @@ namespace DorteFen.Views
             try
             {
                 // Text of the Entry can be null before the user types anything, and Equals would
-                // then throw, which the catch below logs. A non-empty custom amount always
-                // overrides the preset. Single.Parse throws on input such as "1.2.3", and no order
-                // is placed.
+                // then throw, which the catch below logs and shows. A non-empty custom amount
+                // always overrides the preset. Single.Parse throws on input such as "1.2.3", and no
+                // order is placed.
                 if (!Additional_amount.Text.Equals(""))
                 {
                     lodamt = Single.Parse(Additional_amount.Text);
@@ -293,6 +300,7 @@ namespace DorteFen.Views
                     if (returninfo.success.EndsWith("true"))
                     {
                         Dictionary<string, object> dictionary = WechatManager.StringToDictionary(returninfo.obj);
+                        paidamt = lodamt;
 
                         // ConfirmPay return codes 1, 2 and 3 get a toast. Any other value,
                         // presumably a hand-off to WeChat, shows nothing here. The final result
@@ -331,6 +339,7 @@ namespace DorteFen.Views
             {
                 String err = e2.ToString();
                 LogManager.UploadLog(user, LogLevel.Log_Level.ERROR, err);
+                DependencyService.Get<IToast>().Show("充值失败", false);
             }
 
         }

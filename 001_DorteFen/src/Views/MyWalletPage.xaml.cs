@@ -133,8 +133,8 @@ namespace DorteFen.Views
 
         async void OnConsumeDetailAsync(object sender, EventArgs e)
 		{
-            // Throws if spendDetailList was set to null above.
-            if (spendDetailList.Count > 0)
+            // spendDetailList is null when the spending call failed; that taps as no records.
+            if (spendDetailList?.Count > 0)
             {
                 if (ConsumeDetailTapped.BindingContext == null)
                 {

@@ -31,7 +31,9 @@ namespace DorteFen.Views
         void Onpay_zfb_ImageTapped(object sender, EventArgs e)
         {
             // Wired to CheckChanged rather than a tap, so it runs on every change of this box;
-            // ticking one method clears the other two to keep exactly one ticked.
+            // ticking one method clears the other two to keep at most one ticked. A box being
+            // cleared does nothing, so the handlers do not set each other off again.
+            if (!pay_zfb_Image.Checked) return;
             pay_zfb_Image.Checked = true;
             wechat_Image.Checked = false;
             balance_Image.Checked = false;
@@ -40,6 +42,7 @@ namespace DorteFen.Views
         //微信
         void Onwechat_ImageTapped(object sender, EventArgs e)
         {
+            if (!wechat_Image.Checked) return;
             wechat_Image.Checked = true;
             pay_zfb_Image.Checked = false;
             balance_Image.Checked = false;
@@ -48,6 +51,7 @@ namespace DorteFen.Views
         //余额
         void Onbalance_ImageTapped(object sender, EventArgs e)
         {
+            if (!balance_Image.Checked) return;
             balance_Image.Checked = true;
             pay_zfb_Image.Checked = false;
             wechat_Image.Checked = false;
