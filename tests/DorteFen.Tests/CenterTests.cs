@@ -142,6 +142,14 @@ namespace DorteFen.Tests
             Assert.Contains("\"" + text.Substring(0, 100) + "\"", app.Run("type edSuggestion " + text));
             app.Run("tap 提交意见");
             Assert.Equal(text.Substring(0, 100), app.State.Feedbacks().Last().Description);
+
+            app.Run("back");
+            Xamarin.Forms.Application.Current.Properties["text"] = "扫码后没有反应"; // a draft saved earlier
+            app.Run("tap QFeedbackImg");
+            Assert.Contains("edSuggestion \"扫码后没有反应\"", app.Run("focus edSuggestion"));
+            app.Run("back");
+            app.Run("tap PFeedbackImg");
+            Assert.Contains("edProblem \"扫码后没有反应\"", app.Run("focus edProblem"));
         }
 
         [Fact]

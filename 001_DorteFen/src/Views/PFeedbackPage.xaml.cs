@@ -72,6 +72,9 @@ namespace DorteFen.Views
                 else
                 {
                     DependencyService.Get<IToast>().Show("提交问题失败:" + httpReturn.obj);
+                    // obj is then the reason, not a file id, so no picture is sent.
+                    activityIndicator.IsRunning = false;
+                    return;
                 }
 
 
@@ -105,6 +108,8 @@ namespace DorteFen.Views
             {
                 string except = ex.ToString();
                 LogManager.UploadLog(user, LogLevel.Log_Level.ERROR, except);
+                activityIndicator.IsRunning = false;
+                DependencyService.Get<IToast>().Show("提交问题失败:" + ex.Message);
             }
         }
 
@@ -151,9 +156,9 @@ namespace DorteFen.Views
 
         void OnEditorFocused(object sender, FocusEventArgs args)
         {
-            // Clears the editor only on the first focus after OnAppearing, so restored or typed
-            // text is wiped when the page reappears and is focused.
-            if (!bBeingInput)
+            // Clears the editor only on the first focus after OnAppearing, and only while it
+            // still shows the placeholder, so restored or typed text is kept.
+            if (!bBeingInput && edProblem.Text == "您遇到的问题")
             {
                 edProblem.Text = "";
                 bBeingInput = true;

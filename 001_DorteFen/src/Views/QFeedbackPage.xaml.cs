@@ -75,7 +75,12 @@ namespace DorteFen.Views
                 if (httpReturn.success.Equals("true")) //提交成功
                     DependencyService.Get<IToast>().Show("提交问题成功，谢谢您的反馈!");
                 else
+                {
                     DependencyService.Get<IToast>().Show("提交问题失败:" + httpReturn.obj);
+                    // obj is then the reason, not a feedback id, so no picture is sent.
+                    activityIndicator.IsRunning = false;
+                    return;
+                }
                 //然后上传问题图片
                 FileProperty fileProperty = new FileProperty();
                 // Every picture is sent with the obj value returned by the text upload. This links
@@ -109,6 +114,8 @@ namespace DorteFen.Views
             {
                 string e_str = e1.ToString();
                 LogManager.UploadLog(user, LogLevel.Log_Level.ERROR, e_str);
+                activityIndicator.IsRunning = false;
+                DependencyService.Get<IToast>().Show("提交问题失败:" + e1.Message);
             }
         }
 
@@ -123,9 +130,9 @@ namespace DorteFen.Views
         void OnEditorFocused(object sender, FocusEventArgs e)
         {
             // The first focus clears the editor, which removes the prompt text. OnAppearing resets
-            // the flag, so after returning to the page the next focus clears it again, including
-            // any restored text.
-            if (bBeingInput == false)
+            // the flag, so after returning to the page the next focus clears it again, but only
+            // while it still shows the prompt; restored or typed text is kept.
+            if (bBeingInput == false && edSuggestion.Text == "您发现的产品问题")
             {
                 edSuggestion.Text = "";
                 bBeingInput = true;
