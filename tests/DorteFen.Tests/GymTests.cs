@@ -58,6 +58,7 @@ namespace DorteFen.Tests
             app.Run("tap year_Image");
             app.Run("tap pay_zfb_Image");
             Assert.Contains("alipay order: ", app.Run("tap 购买"));
+            Assert.Contains("CheckBox year_Image unchecked", app.Run("tap year_Image"));
             var orders = NewOrders(before);
             Assert.Equal(new[] { ("wechat", 0, 299m), ("alipay", 1, 2599m) }, orders.Select(o => (o.Channel, o.PayType, o.Price)));
             Assert.All(orders, o => Assert.True(o.GymId == "1" && o.UserId == "1" && !o.Paid));
@@ -89,6 +90,7 @@ namespace DorteFen.Tests
             Assert.Contains("toast: 您尚未安装微信", app.Run("tap 确定"));
             var order = Assert.Single(NewOrders(before));
             Assert.Equal(("wechat", "4", 0, 399m, false), (order.Channel, order.GymId, order.PayType, order.Price, order.Paid));
+            Assert.Contains("CheckBox wechat_Image unchecked", app.Run("tap wechat_Image"));
             app.Run("back");
 
             Assert.Contains("alert: 扫描二维码 | 无效二维码 [确定 / 取消]", app.Run("scan https://example.com/?gym=1"));

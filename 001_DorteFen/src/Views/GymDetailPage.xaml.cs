@@ -211,18 +211,21 @@ namespace DorteFen.Views
 
         void Onpay_zfb_ImageTapped(object sender, EventArgs e)
         {
+            if (!pay_zfb_Image.Checked) return;
             // The two payment methods are kept mutually exclusive, so at most one is checked.
             pay_zfb_Image.Checked = true;
             wechat_Image.Checked = false;
         }
         void Onwechat_ImageTapped(object sender, EventArgs e)
         {
+            if (!wechat_Image.Checked) return;
             wechat_Image.Checked = true;
             pay_zfb_Image.Checked = false;
         }
         /*月包选中*/
         void OnMonth_ImageTapped(object sender, EventArgs e)
         {
+            if (!month_Image.Checked) return;
             // Monthly and yearly memberships are mutually exclusive, in the same way.
             month_Image.Checked = true;
             year_Image.Checked = false;
@@ -230,6 +233,7 @@ namespace DorteFen.Views
         /*年包选中*/
         void OnYear_ImageTapped(object sender, EventArgs e)
         {
+            if (!year_Image.Checked) return;
             month_Image.Checked = false;
             year_Image.Checked = true;
         }

@@ -187,12 +187,14 @@ namespace DorteFen.Views
         /// </summary>
         private void Onpay_zfb_ImageTapped(object sender, EventArgs e)
         {
+            if (!pay_zfb_Image.Checked) return;
             pay_zfb_Image.Checked = true;
             wechat_Image.Checked = false;
         }
 
         private void Onwechat_ImageTapped(object sender, EventArgs e)
         {
+            if (!wechat_Image.Checked) return;
             wechat_Image.Checked = true;
             pay_zfb_Image.Checked = false;
         }
@@ -202,6 +204,7 @@ namespace DorteFen.Views
         /// </summary>
         private void OnOnce_ImageTapped(object sender, EventArgs e)
         {
+            if (!once_Image.Checked) return;
             once_Image.Checked = true;
             month_Image.Checked = false;
             year_Image.Checked = false;
@@ -209,6 +212,7 @@ namespace DorteFen.Views
 
         private void OnMonth_ImageTapped(object sender, EventArgs e)
         {
+            if (!month_Image.Checked) return;
             once_Image.Checked = false;
             month_Image.Checked = true;
             year_Image.Checked = false;
@@ -216,6 +220,7 @@ namespace DorteFen.Views
 
         private void OnYear_ImageTapped(object sender, EventArgs e)
         {
+            if (!year_Image.Checked) return;
             once_Image.Checked = false;
             month_Image.Checked = false;
             year_Image.Checked = true;
