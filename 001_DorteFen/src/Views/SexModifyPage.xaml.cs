@@ -22,6 +22,7 @@ namespace DorteFen.Views
 
         private void OnManImgTapped(object sender, System.EventArgs e)
         {
+            if (!manImage.Checked) return;
             // Both boxes are set explicitly so that exactly one stays checked.
             manImage.Checked = true;
             womanImage.Checked = false;
@@ -31,6 +32,7 @@ namespace DorteFen.Views
 
         private void OnWomanImgTapped(object sender, System.EventArgs e)
         {
+            if (!womanImage.Checked) return;
             manImage.Checked = false;
             womanImage.Checked = true;
             sex = "女";

@@ -244,6 +244,7 @@ namespace DorteFen.Views
         /// </summary>
         void OnPerImgTapped(object sender, EventArgs e)
         {
+            if (!perImage.Checked) return;
             try
             {
                 if (topPanel.IsVisible)
@@ -277,6 +278,7 @@ namespace DorteFen.Views
         /// </summary>
         void OnMonthImgTapped(object sender, EventArgs e)
         {
+            if (!monthImage.Checked) return;
             try
             {
                 if (topPanel.IsVisible)
