@@ -18,36 +18,8 @@ namespace DorteFen.Controller.Http
         // string转Dicionary.
         public static Dictionary<String, Object> StringToDictionary(String value)
         {
-            if (value.Length < 1)
-            {
-                return null;
-            }
-
-            // 去掉头尾{}
-            value = value.TrimStart('{');
-            value = value.TrimEnd('}');
-
-            // 保存数据
-            Dictionary<String, Object> result = new Dictionary<string, object>();
-
-            // 分割
-            String[] values = value.Split(',');
-            String key = null;
-            foreach (String str in values)
-            {
-                String[] keyValue = str.Split(new[] { '=' }, 2);
-                if (keyValue.Length < 2)
-                {
-                    // 无'='的一段是上一个值里的','之后部分
-                    if (key != null) result[key] = result[key] + "," + str.TrimEnd();
-                    continue;
-                }
-
-                key = keyValue[0].Trim();
-                result.Add(key, keyValue[1].Trim());
-            }
-
-            return result;
+            // 与微信的应答同一格式
+            return WechatManager.StringToDictionary(value);
         }
 
         /// <summary>
